@@ -28,7 +28,7 @@ namespace UnityEngine
         static float fixedAccumulator;
 
         /// <summary>Set by Application.Quit; the host's loop ends.</summary>
-        public static bool QuitRequested { get; internal set; }
+        public static bool QuitRequested { get; set; }
         /// <summary>When false, frames run as fast as they can (game time still advances by FrameStep).</summary>
         public static bool PaceToRealTime = true;
         /// <summary>Called once per frame after the physics step and before scripts run (the host feeds input here).</summary>
@@ -77,6 +77,7 @@ namespace UnityEngine
             if (type == typeof(Transform) || type == typeof(RectTransform)) return go.transform;
             var c = (Component)Activator.CreateInstance(type, true);
             c.owner = go;
+            SerializedFields.FillDefaults(c);
             go.components.Add(c);
             if (c is Behaviour b) behaviours.Add(b);
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))

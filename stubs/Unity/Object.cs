@@ -265,6 +265,7 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            SerializedFields.FillDefaults(so);
             so.name = type.Name;
             return so;
         }

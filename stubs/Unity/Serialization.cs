@@ -52,12 +52,30 @@ namespace UnityEngine
             return t.IsDefined(typeof(SerializableAttribute), false) && (t.Namespace == null || !t.Namespace.StartsWith("System"));
         }
 
-        internal static object NewInstance(Type t)
+        internal static object NewInstance(Type t, int depth = 0)
         {
             if (t.IsValueType) return Activator.CreateInstance(t);
-            return t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+            object o = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
                 ? Activator.CreateInstance(t, true)
                 : RuntimeHelpers.GetUninitializedObject(t);
+            FillDefaults(o, depth);
+            return o;
+        }
+
+        /// <summary>
+        /// Unity's serializer never leaves a serialized field null unless it is an object reference:
+        /// strings become "", lists and arrays empty, serializable classes (events too) new instances.
+        /// </summary>
+        internal static void FillDefaults(object target, int depth = 0)
+        {
+            if (depth > 7) return;
+            foreach (var f in Of(target.GetType()))
+            {
+                if (f.FieldType.IsValueType || typeof(Object).IsAssignableFrom(f.FieldType) || f.GetValue(target) != null) continue;
+                if (f.FieldType == typeof(string)) f.SetValue(target, "");
+                else if (f.FieldType.IsArray) f.SetValue(target, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+                else f.SetValue(target, NewInstance(f.FieldType, depth + 1));
+            }
         }
     }
 

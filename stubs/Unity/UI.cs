@@ -56,6 +56,17 @@ namespace UnityEngine.UI
     public class ScrollRect : MonoBehaviour { }
 }
 
+namespace UnityEngine
+{
+    public sealed class CanvasGroup : Behaviour
+    {
+        [SerializeField] internal float m_Alpha = 1f;
+        [SerializeField] internal bool m_BlocksRaycasts = true;
+        public float alpha { get => m_Alpha; set => m_Alpha = Mathf.Clamp01(value); }
+        public bool blocksRaycasts { get => m_BlocksRaycasts; set => m_BlocksRaycasts = value; }
+    }
+}
+
 namespace TMPro
 {
     public class TMP_Text : UnityEngine.UI.Graphic
