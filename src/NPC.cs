@@ -54,10 +54,10 @@ public class NPC : MonoBehaviour, IInteractable
     }
 
     /// <summary>
-    /// This is false while a conversation is running. Advancing an active conversation therefore
-    /// relies on Interact being reached even when this returns false.
+    /// This stays true while a conversation is running, so the interact key reaches Interact, which
+    /// advances it.
     /// </summary>
-    public bool CanInteract() => !isDialogueActive && dialogueUI != null && dialogueData != null;
+    public bool CanInteract() => dialogueUI != null && dialogueData != null;
 
     public void Interact()
     {

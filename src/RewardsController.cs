@@ -27,6 +27,7 @@ public class RewardsController : MonoBehaviour
                     GiveItemReward(reward.rewardID, reward.amount);
                     break;
                 case RewardType.Gold:
+                    CurrencyController.Instance.EarnCurrency(reward.amount);
                     break;
                 case RewardType.Experience:
                     break;
