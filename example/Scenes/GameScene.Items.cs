@@ -18,14 +18,46 @@ public static partial class GameScene
         ItemPrefabs["Coin"].GetComponent<Item>().currencyValue = 10;
         var sword = ItemPrefab("IronSword", "iron_sword", weapon: true).GetComponent<WeaponItem>();
         sword.weaponName = "Iron Sword";
-        ItemPrefab("LeatherHelmet", "leather_helmet");
+        sword.maxStackSize = 1;
+        ItemPrefab("LeatherHelmet", "leather_helmet").GetComponent<Item>().maxStackSize = 1;
 
         var dictionary = Obj("ItemDictionary").AddComponent<ItemDictionary>();
         dictionary.itemPrefabs = new List<Item>();
         foreach (var prefab in ItemPrefabs.Values) dictionary.itemPrefabs.Add(prefab.GetComponent<Item>());
 
-        Panel("InventoryPanel", MenuCanvas.transform, -200, 0).AddComponent<InventoryController>();
-        Panel("HotbarPanel", HudCanvas.transform, 0, -300).AddComponent<HotbarController>();
+        // Inventory page of the Tab menu: 12 slots built from the slot prefab
+        var inventoryPanel = Panel("InventoryPanel", MenuCanvas.transform, -200, 0);
+        var inventory = inventoryPanel.AddComponent<InventoryController>();
+        inventory.inventoryPanel = inventoryPanel;
+        inventory.slotPrefab = SlotPrefab<Slot>("Slot");
+
+        var hotbarPanel = Panel("HotbarPanel", HudCanvas.transform, 0, -300);
+        var hotbar = hotbarPanel.AddComponent<HotbarController>();
+        hotbar.hotbarPanel = hotbarPanel;
+        hotbar.slotPrefab = SlotPrefab<HotbarSlot>("HotbarSlot");
+
+        // Chest beside the path right of the spawn; it drops an apple below itself
+        var chest = Sprite2D("Chest", "chest_closed", null, 3, 0).AddComponent<Chest>();
+        chest.gameObject.AddComponent<BoxCollider2D>();
+        chest.itemPrefab = ItemPrefabs["Apple"];
+        chest.openedSprite = Sprite("chest_open");
+
+        // Items lying along the path below the chest
+        WorldItem("Apple", 5, -1);
+        WorldItem("Coin", 7, -1);
+        WorldItem("Coin", 8, -1);
+        WorldItem("Wood", -1, -2);
+
+        // Barrel left of the spawn; its panel opens next to the Tab menu's inventory
+        var barrelPanel = Panel("BarrelPanel", HudCanvas.transform, 0, 200);
+        Text("Title", barrelPanel.transform, "Barrel", 0, 80);
+        var barrel = Sprite2D("Barrel", "barrel", null, -3, 0).AddComponent<Barrel>();
+        barrel.gameObject.AddComponent<BoxCollider2D>();
+        barrel.barrelID = "Barrel_Spawn_1";
+        barrel.slotPrefab = SlotPrefab<BarrelSlot>("BarrelSlot");
+        barrel.barrelUI = barrelPanel;
+        barrel.slotContainer = Obj("Slots", barrelPanel.transform).transform;
+        barrel.inventoryMenu = MenuCanvas;
     }
 
     /// <summary>
@@ -42,11 +74,29 @@ public static partial class GameScene
         pickup.isTrigger = true;
         pickup.radius = 0.3f;
         var item = weapon ? go.AddComponent<WeaponItem>() : go.AddComponent<Item>();
+        item.ID = ItemPrefabs.Count + 1; // as ItemDictionary numbers them
         item.Name = name;
         item.icon = Sprite(sprite);
         go.AddComponent<BounceEffect>();
         Tmp("Quantity", go.transform, "");
         ItemPrefabs[name] = go;
+        return go;
+    }
+
+    /// <summary>A prefab instance placed in the scene.</summary>
+    static GameObject WorldItem(string item, float x, float y)
+    {
+        var go = Object.Instantiate(ItemPrefabs[item], new Vector3(x, y, 0), Quaternion.identity);
+        go.name = item;
+        return go;
+    }
+
+    /// <summary>A slot prefab: a slot frame with the given Slot component.</summary>
+    static GameObject SlotPrefab<T>(string name) where T : Slot
+    {
+        var go = GameObject.CreatePrefab(name, typeof(RectTransform));
+        go.AddComponent<Image>().sprite = Sprite("slot");
+        go.AddComponent<T>();
         return go;
     }
 }
