@@ -183,7 +183,8 @@ public class GameHost
     }
 
     /// <summary>
-    /// An active object by name, by path ending ("Panel/Slot"), or the n-th of that name ("Slot#3").
+    /// An active object by name (an instance's "(Clone)" may be left out), by path ending
+    /// ("Panel/Slot"), or the n-th of that name ("Slot#3").
     /// </summary>
     public static GameObject FindObject(string spec)
     {
@@ -191,7 +192,7 @@ public class GameHost
         int hash = spec.LastIndexOf('#');
         if (hash > 0 && int.TryParse(spec.Substring(hash + 1), out int n)) { index = n; spec = spec.Substring(0, hash); }
         var matches = Engine.SceneRoots().SelectMany(r => r.GetComponentsInChildren<Transform>())
-            .Where(t => t.name.Equals(spec, StringComparison.OrdinalIgnoreCase) || Path(t).EndsWith("/" + spec, StringComparison.OrdinalIgnoreCase))
+            .Where(t => t.name.Equals(spec, StringComparison.OrdinalIgnoreCase) || t.name.Equals(spec + "(Clone)", StringComparison.OrdinalIgnoreCase) || Path(t).EndsWith("/" + spec, StringComparison.OrdinalIgnoreCase))
             .Select(t => t.gameObject).ToList();
         return index >= 1 && index <= matches.Count ? matches[index - 1] : null;
     }
@@ -267,7 +268,7 @@ public class GameHost
         else if (text != null && text.enabled && t.parent?.GetComponent<Button>() == null) { if (text.text != "") sb.AppendLine($"{pad}{text.text}"); }
         else if (tmp != null && tmp.enabled && t.parent?.GetComponent<Button>() == null) { if (tmp.text != "") sb.AppendLine($"{pad}{tmp.text}"); }
         else if (slider != null) sb.AppendLine($"{pad}{t.name}: {slider.value:F0}/{slider.maxValue:F0}");
-        else if (image != null && image.enabled && image.sprite != null && t.childCount == 0) sb.AppendLine($"{pad}<{t.name}: {image.sprite.name}>");
+        else if (image != null && image.enabled && image.sprite != null && t.GetComponentsInChildren<Image>().Length == 1) sb.AppendLine($"{pad}<{t.name}: {image.sprite.name}>");
         foreach (Transform child in t)
             if (button == null || child.GetComponent<Button>() != null || (child.GetComponent<Text>() == null && child.GetComponent<TMP_Text>() == null))
                 UiLines(child, sb, depth + 1);

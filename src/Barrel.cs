@@ -213,10 +213,11 @@ public class Barrel : MonoBehaviour, IInteractable
         {
             if (slot != null && slot.currentItem != null)
             {
-                slot.OnItemRemoved(slot.currentItem);
+                GameObject item = slot.currentItem;
+                slot.OnItemRemoved(item);
                 // DestroyImmediate removes the item at once, so slots are empty before a load
                 // fills them again in the same frame.
-                DestroyImmediate(slot.currentItem);
+                DestroyImmediate(item);
                 slot.currentItem = null;
             }
         }

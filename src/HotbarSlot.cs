@@ -31,7 +31,7 @@ public class HotbarSlot : Slot
     public override bool CanAcceptItem(GameObject item, int quantity)
     {
         // This overload checks the quantity argument, not the item's own Item.quantity.
-        if (!base.CanAcceptItem(item))
+        if (!base.CanAcceptItem(item, quantity))
             return false;
             
         // Always reject if quantity > 1 for hotbar slots

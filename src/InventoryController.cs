@@ -129,6 +129,12 @@ public class InventoryController : MonoBehaviour
         OnInventoryChanged?.Invoke();
     }
 
+    /// <summary>Tells the listeners after items were moved by hand (drag and drop).</summary>
+    public void NotifyInventoryChanged()
+    {
+        OnInventoryChanged?.Invoke();
+    }
+
     public List<InventorySaveData> GetInventoryItems()
     {
         return GetSlotItems(slots);

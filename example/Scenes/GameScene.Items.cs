@@ -36,6 +36,13 @@ public static partial class GameScene
         hotbar.hotbarPanel = hotbarPanel;
         hotbar.slotPrefab = SlotPrefab<HotbarSlot>("HotbarSlot");
 
+        // Pickup popups: one row (icon and text) per pickup
+        var popups = Panel("PickupPopups", HudCanvas.transform, 300, 200).AddComponent<ItemPickupUIController>();
+        popups.popupContainer = popups.transform;
+        popups.popupPrefab = GameObject.CreatePrefab("PickupPopup", typeof(RectTransform));
+        popups.popupPrefab.AddComponent<Image>();
+        Tmp("Text", popups.popupPrefab.transform);
+
         // Chest beside the path right of the spawn; it drops an apple below itself
         var chest = Sprite2D("Chest", "chest_closed", null, 3, 0).AddComponent<Chest>();
         chest.gameObject.AddComponent<BoxCollider2D>();
@@ -56,7 +63,7 @@ public static partial class GameScene
         barrel.barrelID = "Barrel_Spawn_1";
         barrel.slotPrefab = SlotPrefab<BarrelSlot>("BarrelSlot");
         barrel.barrelUI = barrelPanel;
-        barrel.slotContainer = Obj("Slots", barrelPanel.transform).transform;
+        barrel.slotContainer = Panel("Slots", barrelPanel.transform).transform;
         barrel.inventoryMenu = MenuCanvas;
     }
 
@@ -78,6 +85,8 @@ public static partial class GameScene
         item.Name = name;
         item.icon = Sprite(sprite);
         go.AddComponent<BounceEffect>();
+        go.AddComponent<CanvasGroup>();
+        go.AddComponent<ItemDragHandler>();
         Tmp("Quantity", go.transform, "");
         ItemPrefabs[name] = go;
         return go;

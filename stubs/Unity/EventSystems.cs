@@ -38,6 +38,8 @@ namespace UnityEngine.EventSystems
         public static void Drag(GameObject dragged, GameObject target)
         {
             var handlerObject = GetEventHandler<IBeginDragHandler>(dragged) ?? GetEventHandler<IDragHandler>(dragged);
+            // The pointer reaches only UI under a Canvas (GraphicRaycaster).
+            if (handlerObject != null && handlerObject.GetComponentInParent<Canvas>() == null) handlerObject = null;
             if (handlerObject == null) { Debug.LogWarning($"{dragged?.name} cannot be dragged"); return; }
             var data = new PointerEventData { pointerDrag = handlerObject, position = handlerObject.transform.position };
             foreach (var h in handlerObject.GetComponents<IBeginDragHandler>()) h.OnBeginDrag(data);
