@@ -18,6 +18,19 @@ public class QuestController : MonoBehaviour
         Instance = this;
     }
 
+    private void Start()
+    {
+        InventoryController.Instance.OnInventoryChanged += UpdateCollectObjectives;
+    }
+
+    private void OnDestroy()
+    {
+        if (InventoryController.Instance != null)
+        {
+            InventoryController.Instance.OnInventoryChanged -= UpdateCollectObjectives;
+        }
+    }
+
     public void AcceptQuest(Quest quest)
     {
         if (IsQuestActive(quest.questID)) return;
@@ -63,8 +76,6 @@ public class QuestController : MonoBehaviour
     /// </summary>
     private void UpdateCollectObjectives()
     {
-        if (InventoryController.Instance == null) return;
-
         Dictionary<int, int> itemCounts = InventoryController.Instance.GetItemCounts();
         foreach (QuestProgress quest in activateQuests)
         {

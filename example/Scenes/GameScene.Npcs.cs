@@ -22,9 +22,9 @@ public static partial class GameScene
         Set(mover, "npcID", "NPC_Villager");
         Set(mover, "waypoints", new[] { Obj("WaypointA", null, -4, 2).transform, Obj("WaypointB", null, -6, 2).transform });
         Set(mover, "moveSpeed", 1f);
-        Set(mover, "waitTime", 2f);
+        Set(mover, "waitTime", 1f);
         for (int i = 0; i < 3; i++)
-            Object.Instantiate(ItemPrefabs["Apple"], new Vector3(-3 - i, 4, 0), Quaternion.identity).name = "Apple";
+            WorldItem("Apple", -3 - i, 4);
 
         // Three doors: plain, opened by the handed-in quest, opened while holding wood.
         Door("Door", -3);
@@ -34,7 +34,7 @@ public static partial class GameScene
         var itemDoor = Door("ItemDoor", -9);
         Set(itemDoor, "requiresUnlock", true);
         Set(itemDoor, "requiredItemID", 2); // Wood
-        Object.Instantiate(ItemPrefabs["Wood"], new Vector3(-9, -1, 0), Quaternion.identity).name = "Wood";
+        WorldItem("Wood", -11, -1);
     }
 
     static NPCDialogue VillagerDialogue()
