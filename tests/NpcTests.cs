@@ -26,7 +26,7 @@ public class NpcTests
 
     static void CollectApples(TestGame game)
     {
-        for (int x = -3; x >= -5; x--) MovePlayer(game, x, 3.1f);
+        for (int x = -3; x >= -5; x--) MovePlayer(game, x, 2.7f);
     }
 
     [Fact]
@@ -87,7 +87,7 @@ public class NpcTests
         using var game = new TestGame();
         game.StartNewGame();
         var door = GameHost.FindObject("Door").GetComponent<Door>();
-        MovePlayer(game, -3, -1.5f);
+        MovePlayer(game, 1.5f, -1.5f);
 
         game.Do("press E");
         Assert.True(game.RunUntil(() => game.Logged("Door opened"), 3f));
@@ -110,7 +110,7 @@ public class NpcTests
         var questDoor = GameHost.FindObject("QuestDoor").GetComponent<Door>();
         var itemDoor = GameHost.FindObject("ItemDoor").GetComponent<Door>();
 
-        MovePlayer(game, -6, -1.5f);
+        MovePlayer(game, -3, -1.5f);
         game.Do("press E");
         Quests.AcceptQuest(AppleQuest);
         game.Do("press E");
@@ -119,12 +119,12 @@ public class NpcTests
         game.Do("press E");
         Assert.True(questDoor.IsUnlocked);
 
-        MovePlayer(game, -9, -1.5f);
+        MovePlayer(game, -5, -1.5f);
         game.Do("press E");
         Assert.True(game.Logged("Door: Item 2 - Have: 0, Need: 1"));
         Assert.False(itemDoor.IsUnlocked);
-        MovePlayer(game, -11, -1.9f); // over the wood
-        MovePlayer(game, -9, -1.5f);
+        MovePlayer(game, -5.5f, -0.4f); // over the wood
+        MovePlayer(game, -5, -1.5f);
         game.Do("press E");
         Assert.True(itemDoor.IsUnlocked);
         Assert.Equal(1, InventoryController.Instance.GetItemCounts()[2]);
@@ -196,10 +196,10 @@ public class NpcTests
         using var game = new TestGame();
         game.StartNewGame();
         var villager = Villager.transform;
-        Assert.True(game.RunUntil(() => villager.position == new Vector3(-6, 2, 0), 4f), "it did not reach the second waypoint");
-        Assert.True(game.RunUntil(() => villager.position.x > -5.5f, 3f), "it did not head back");
+        Assert.True(game.RunUntil(() => villager.position == new Vector3(-5, 2, 0), 4f), "it did not reach the second waypoint");
+        Assert.True(game.RunUntil(() => villager.position.x > -4.5f, 3f), "it did not head back");
 
         villager.GetComponent<WaypointMover>().ResetToInitialState();
-        Assert.Equal(new Vector3(-4, 2, 0), villager.position);
+        Assert.Equal(new Vector3(-3, 2, 0), villager.position);
     }
 }

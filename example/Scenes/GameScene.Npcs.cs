@@ -14,27 +14,27 @@ public static partial class GameScene
         Obj("RewardsController").AddComponent<RewardsController>();
         BuildDialogueUI();
 
-        // The villager walks between two waypoints; three apples lie north of them.
-        var npc = Sprite2D("Villager", "villager", null, -4, 2);
+        // Left of the spawn: the villager walks between two waypoints; three apples lie north of them.
+        var npc = Sprite2D("Villager", "villager", null, -3, 2);
         npc.AddComponent<BoxCollider2D>().size = new Vector2(0.8f, 1f);
         npc.AddComponent<NPC>().dialogueData = VillagerDialogue();
         var mover = npc.AddComponent<WaypointMover>();
         Set(mover, "npcID", "NPC_Villager");
-        Set(mover, "waypoints", new[] { Obj("WaypointA", null, -4, 2).transform, Obj("WaypointB", null, -6, 2).transform });
+        Set(mover, "waypoints", new[] { Obj("WaypointA", null, -3, 2).transform, Obj("WaypointB", null, -5, 2).transform });
         Set(mover, "moveSpeed", 1f);
         Set(mover, "waitTime", 1f);
         for (int i = 0; i < 3; i++)
-            WorldItem("Apple", -3 - i, 4);
+            WorldItem("Apple", -3 - i, 3.6f);
 
-        // Three doors: plain, opened by the handed-in quest, opened while holding wood.
-        Door("Door", -3);
-        var questDoor = Door("QuestDoor", -6);
+        // Three doors along the bottom: plain, opened by the handed-in quest, opened while holding wood.
+        Door("Door", 1.5f);
+        var questDoor = Door("QuestDoor", -3);
         Set(questDoor, "requiresUnlock", true);
         Set(questDoor, "requiredQuestID", AppleQuestID);
-        var itemDoor = Door("ItemDoor", -9);
+        var itemDoor = Door("ItemDoor", -5);
         Set(itemDoor, "requiresUnlock", true);
         Set(itemDoor, "requiredItemID", 2); // Wood
-        WorldItem("Wood", -11, -1);
+        WorldItem("Wood", -5.5f, 0.5f);
     }
 
     static NPCDialogue VillagerDialogue()
