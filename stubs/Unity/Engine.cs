@@ -240,8 +240,8 @@ namespace UnityEngine
                 fixedAccumulator -= Time.fixedDeltaTime;
                 Time.inFixedStep = true;
                 Physics2D.Step(Time.fixedDeltaTime);
-                Time.inFixedStep = false;
                 Coroutines.Resume(CoroutineScheduler.Phase.FixedUpdate);
+                Time.inFixedStep = false;
             }
 
             Input.BeginFrame();
