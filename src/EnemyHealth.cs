@@ -314,7 +314,7 @@ public class EnemyHealth : MonoBehaviour, IDamageable
         {
             // Reset SlimeEnemy specifically
             SlimeEnemy slime = GetComponent<SlimeEnemy>();
-            if (slime != null && slime.enabled)
+            if (slime != null)
             {
                 if (HasMethod(slime, "ResetEnemyState"))
                 {
@@ -348,7 +348,7 @@ public class EnemyHealth : MonoBehaviour, IDamageable
             
             // Reset SkeletonEnemy specifically
             SkeletonEnemy skeleton = GetComponent<SkeletonEnemy>();
-            if (skeleton != null && skeleton.enabled)
+            if (skeleton != null)
             {
                 if (HasMethod(skeleton, "ResetEnemyState"))
                 {
@@ -514,7 +514,7 @@ public class EnemyHealth : MonoBehaviour, IDamageable
     {
         // Reset SlimeEnemy directly
         SlimeEnemy slime = GetComponent<SlimeEnemy>();
-        if (slime != null && slime.enabled)
+        if (slime != null)
         {
             // Call the actual methods directly instead of through messages to avoid recursion
             slime.ResetToInitialState(); 
@@ -535,7 +535,7 @@ public class EnemyHealth : MonoBehaviour, IDamageable
         
         // Reset SkeletonEnemy directly
         SkeletonEnemy skeleton = GetComponent<SkeletonEnemy>();
-        if (skeleton != null && skeleton.enabled)
+        if (skeleton != null)
         {
             skeleton.ResetToInitialState();
         }

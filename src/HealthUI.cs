@@ -83,6 +83,7 @@ public class HealthUI : MonoBehaviour
     {
         // Calculate health percentage
         float healthPercentage = currentHealth / maxHealth;
+        float shownPercentage = targetHealthPercentage;
         targetHealthPercentage = healthPercentage;
         
         // Update health bar
@@ -120,7 +121,7 @@ public class HealthUI : MonoBehaviour
         }
         
         // Handle damage flash
-        if (enableDamageFlash && currentHealth < playerHealth.GetCurrentHealth())
+        if (enableDamageFlash && healthPercentage < shownPercentage)
         {
             StartDamageFlash();
         }

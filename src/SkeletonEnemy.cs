@@ -288,7 +288,6 @@ public class SkeletonEnemy : MonoBehaviour
         Debug.Log($"{gameObject.name} starting death sequence...");
 
         isAttacking = false;
-        StopAllCoroutines();
         DisableAllAttackColliders();
         rb.velocity = Vector2.zero;
 

@@ -1,0 +1,221 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class CombatTests
+{
+    static TestGame NewGame(string deathBehavior = null)
+    {
+        Environment.SetEnvironmentVariable("RPG_DEATH_BEHAVIOR", deathBehavior);
+        try
+        {
+            var game = new TestGame();
+            game.StartNewGame();
+            return game;
+        }
+        finally { Environment.SetEnvironmentVariable("RPG_DEATH_BEHAVIOR", null); }
+    }
+
+    static Vector3 PlayerAt(TestGame game) => game.Find<PlayerHealth>().transform.position;
+
+    /// <summary>Puts the player one unit left of the enemy, facing it.</summary>
+    static void StandLeftOf(TestGame game, string enemy)
+    {
+        game.Find<PlayerHealth>().transform.position = game.Find<EnemyHealth>(enemy).transform.position + Vector3.left * 1.1f;
+        game.Do("press D");
+    }
+
+    static void Die(TestGame game)
+    {
+        for (int i = 0; i < 10; i++) game.Do("press X");
+        Assert.True(game.Logged("Player has died!"));
+    }
+
+    [Fact]
+    public void WasdWalksThePlayer()
+    {
+        using var game = NewGame();
+        game.Do("hold D 0.5");
+        game.Do("hold W 0.5");
+        Assert.InRange(PlayerAt(game).x, 2f, 3f);
+        Assert.InRange(PlayerAt(game).y, 2f, 3f);
+        game.Do("hold A 0.5");
+        game.Do("hold S 0.5");
+        Assert.InRange(PlayerAt(game).magnitude, 0f, 0.3f);
+    }
+
+    [Fact]
+    public void PlayerStandsStillWhileAttackingPausedOrDisabled()
+    {
+        using var game = NewGame();
+        game.Do("press Q");
+        game.Do("hold D 0.2");
+        Assert.InRange(PlayerAt(game).x, 0f, 0.15f);
+
+        game.Do("press Tab");
+        game.Do("hold D 0.3");
+        Assert.InRange(PlayerAt(game).x, 0f, 0.15f);
+        game.Do("press Tab");
+
+        var movement = game.Find<PlayerMovement>();
+        movement.enabled = false;
+        Input.PressKey(KeyCode.D);
+        game.Do("wait 0.3");
+        Assert.Equal(Vector2.right, movement.GetMoveInput());
+        Input.ReleaseKey(KeyCode.D);
+        game.Do("wait 0.1");
+        Assert.InRange(PlayerAt(game).x, 0f, 0.15f);
+    }
+
+    [Fact]
+    public void AttackingASlimeKnocksItBackKillsItAndDropsItsLoot()
+    {
+        using var game = NewGame();
+        var slime = game.Find<EnemyHealth>("Slime");
+        StandLeftOf(game, "Slime");
+        float before = slime.transform.position.x;
+        game.Do("press Q");
+        Assert.True(game.RunUntil(() => slime.IsKnockedBack(), 0.5f));
+        game.Do("wait 0.2");
+        Assert.True(game.Logged("Player hit Slime for 5 damage with bare hands!"));
+        Assert.Equal(15f, slime.GetCurrentHealth());
+        Assert.True(slime.transform.position.x > before + 0.5f, "knocked back");
+
+        for (int i = 0; i < 6 && !slime.IsDead(); i++)
+        {
+            StandLeftOf(game, "Slime");
+            game.Do("press Q");
+            game.Do("wait 0.5");
+        }
+        Assert.True(slime.IsDead());
+        Assert.True(game.RunUntil(() => !slime.gameObject.activeSelf, 3f), "removed");
+        Assert.True(game.Logged("x Coin from Slime"));
+        Assert.Contains("Coin(Clone)", game.Do("screen"));
+    }
+
+    [Fact]
+    public void BatAndSkeletonDieDropTheirLootAndAreRemoved()
+    {
+        using var game = NewGame();
+        game.Do("menu Bat \"Take 25 Damage\"");
+        game.Do("menu Skeleton \"Take 25 Damage\"");
+        game.Do("wait 0.3");
+        game.Do("menu Skeleton \"Take 25 Damage\"");
+        Assert.True(game.RunUntil(() => game.Logged("Dropped 1x Apple from Bat") && game.Logged("x Coin from Skeleton"), 3f));
+        Assert.True(game.RunUntil(() => !game.Find<EnemyHealth>("Skeleton").gameObject.activeSelf && !game.Find<EnemyHealth>("Bat").gameObject.activeSelf, 2f));
+    }
+
+    [Fact]
+    public void EnemiesHurtThePlayer()
+    {
+        using var game = NewGame();
+        var health = game.Find<PlayerHealth>();
+        StandLeftOf(game, "Slime");
+        game.Do("wait 0.2");
+        Assert.True(game.Logged("Enemy dealt 10 damage to player!"));
+
+        StandLeftOf(game, "Skeleton");
+        Assert.True(game.RunUntil(() => game.Logged("Skeleton sword hit player for 15 damage!"), 3f));
+        Assert.Equal(75f, health.GetCurrentHealth());
+    }
+
+    [Fact]
+    public void HealthRegeneratesAndTheHudFollows()
+    {
+        using var game = NewGame();
+        var fill = game.Find<Image>("Fill");
+        game.Do("press X");
+        Assert.Equal(Color.red, fill.color);
+        Assert.Contains("90/100", game.Do("screen"));
+        Assert.Contains("heart_quarter", game.Do("screen"));
+        game.Do("wait 0.3");
+        Assert.Equal(Color.green, fill.color);
+        Assert.True(game.RunUntil(() => game.Find<PlayerHealth>().GetCurrentHealth() > 90f, 4f), "regenerates");
+    }
+
+    [Fact]
+    public void TestKeysDamageAndHeal()
+    {
+        using var game = NewGame();
+        game.Do("press X");
+        game.Do("press X");
+        game.Do("press Z");
+        Assert.True(game.Logged("Applied 10 damage with X key"));
+        Assert.True(game.Logged("Applied 15 healing with Z key"));
+        Assert.Equal(95f, game.Find<PlayerHealth>().GetCurrentHealth());
+    }
+
+    [Fact]
+    public void DeathWithRespawnRevivesAtTheSpawnPoint()
+    {
+        using var game = NewGame("Respawn");
+        game.Do("hold D 0.4");
+        Die(game);
+        Assert.Contains("DEAD", game.Do("screen"));
+        game.Do("press Q");
+        Assert.False(game.Logged("Player attacking in direction"));
+        game.Do("wait 1.2");
+        Assert.Equal(Vector3.zero, PlayerAt(game));
+        Assert.True(game.Logged("Player revived with 50/100 health"));
+    }
+
+    [Fact]
+    public void DeathWithShowMainMenuOpensTheOverlay()
+    {
+        using var game = NewGame("ShowMainMenu");
+        Die(game);
+        game.Do("wait 1.2");
+        Assert.Contains("[New Game]", game.Do("screen"));
+    }
+
+    [Fact]
+    public void DeathWithLoadSaveReloadsTheSaveAndRegenerationRunsAgain()
+    {
+        using var game = NewGame();
+        Die(game);
+        game.Do("wait 1.2");
+        Assert.True(game.Logged("No save file found! Player will respawn with default health."));
+        Assert.Equal(50f, game.Find<PlayerHealth>().GetCurrentHealth());
+
+        game.Find<SaveController>().SaveGame();
+        game.Do("hold D 0.4");
+        Die(game);
+        game.Do("wait 1.2");
+        Assert.True(game.Logged("Loading game after player death..."), string.Join("\n", game.Logs.Select(l => l.text).Where(t => t.Contains("ave"))));
+        Assert.True(game.RunUntil(() => !game.Find<PlayerHealth>().IsDead(), 2f));
+        Assert.Equal(Vector3.zero, PlayerAt(game));
+        Assert.True(game.RunUntil(() => game.Find<PlayerHealth>().GetCurrentHealth() > 50f, 5f), "regenerates");
+    }
+
+    [Fact]
+    public void EnemiesStopChasingInsideTheSafeArea()
+    {
+        using var game = NewGame();
+        var slime = game.Find<EnemyHealth>("Slime");
+        game.Find<PlayerHealth>().transform.position = new Vector3(13, 0, 0);
+        slime.transform.position = new Vector3(18, 0, 0);
+        Assert.True(game.RunUntil(() => game.Logged("Slime entered safe area - stopping aggressive behavior"), 3f));
+        var stop = slime.transform.position;
+        game.Do("wait 0.5");
+        Assert.True(Vector3.Distance(stop, slime.transform.position) < 0.2f);
+        Assert.False(game.Logged("Enemy dealt"));
+    }
+
+    [Fact]
+    public void DeadEnemiesComeBackOnNewGame()
+    {
+        using var game = NewGame();
+        game.Do("menu Slime \"Kill Enemy\"");
+        game.Do("menu Skeleton \"Kill Enemy\"");
+        game.Do("wait 3");
+        Assert.DoesNotContain("Slime at", game.Do("screen"));
+        game.Do("press Escape");
+        game.Do("click New Game");
+        game.Do("wait 1");
+        Assert.Contains("Slime at", game.Do("screen"));
+        Assert.DoesNotContain("Slime_Death", game.Do("screen"));
+        Assert.DoesNotContain("Skeleton_Death", game.Do("screen"));
+    }
+}
