@@ -1,0 +1,225 @@
+using System;
+using System.IO;
+using System.Linq;
+using Cinemachine;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Save and load, both main menus, the bench, map areas and the scene reset (save issue).</summary>
+public class SaveTests
+{
+    static string SaveFolderWith(string saveText)
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "rpg-test-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, "saveData.json"), saveText);
+        return folder;
+    }
+
+    static Vector3 PlayerPosition(TestGame game) => game.Find<PlayerHealth>().transform.position;
+
+    /// <summary>Walks from the spawn point into the forest to the bench and sits down.</summary>
+    static void SitOnTheBench(TestGame game)
+    {
+        game.Do("hold D 1.7");
+        game.Do("press E");
+        Assert.True(game.Find<Bench>().IsPlayerSitting());
+    }
+
+    static void SaveAtTheBench(TestGame game)
+    {
+        SitOnTheBench(game);
+        Assert.True(game.RunUntil(() => game.Logged("Game saved successfully from bench!"), 4f));
+        game.Do("press E");
+    }
+
+    [Fact]
+    public void ContinueOnTheTitleMenuRestoresTheSaveAfterARestart()
+    {
+        using var first = new TestGame();
+        first.StartNewGame();
+        SaveAtTheBench(first);
+        Vector3 saved = PlayerPosition(first);
+
+        using var game = new TestGame("MainMenu", first.SaveFolder);
+        Assert.Contains("[Continue]", game.Do("screen"));
+        game.Do("click Continue");
+        game.Do("wait 0.2");
+        game.Do("click Continue");
+        Assert.True(game.RunUntil(() => game.Logged("Existing save game loaded successfully!")));
+        game.Do("wait 0.5");
+
+        Assert.True(Vector3.Distance(saved, PlayerPosition(game)) < 0.01f);
+        Assert.Equal("ForestArea", game.Find<SaveController>().GetCurrentActiveArea());
+        Assert.Equal("ForestArea", game.Find<CinemachineConfiner>().m_BoundingShape2D.name);
+        Assert.Equal(new[] { "ForestArea" }, MapController_Dynamic.Instance.GetDiscoveredAreas());
+        Assert.Empty(game.Errors);
+    }
+
+    [Fact]
+    public void NewGameOnTheTitleMenuDeletesTheSave()
+    {
+        using var game = new TestGame("MainMenu", SaveFolderWith("{}"));
+        Assert.Contains("[Continue]", game.Do("screen"));
+        game.StartNewGame();
+        Assert.True(game.Logged("Previous save file deleted for new game."));
+        Assert.False(File.Exists(game.SavePath));
+    }
+
+    [Fact]
+    public void QuitAndTheLinkOnBothMenus()
+    {
+        foreach (string scene in new[] { "MainMenu", "GameScene" })
+        {
+            using var game = new TestGame(scene);
+            game.Do("click Visit our website");
+            Assert.True(game.Logged("Application.OpenURL: https://your-website.com"));
+            game.Do("click Quit");
+            Assert.True(game.Host.Quit);
+        }
+    }
+
+    [Fact]
+    public void TheOverlayOpensAtLaunchAndEscapeTogglesItOncePlaying()
+    {
+        using var game = new TestGame();
+        game.Do("click New Game");
+        game.Do("wait 0.2");
+        Assert.Contains("(paused)", game.Do("screen"));
+        game.Do("press Escape");
+        Assert.Contains("[New Game]", game.Do("screen"));
+
+        game.Do("click New Game");
+        Assert.True(game.RunUntil(() => game.Logged("Fresh game setup complete!")));
+        game.Do("press Escape");
+        string menu = game.Do("screen");
+        Assert.Contains("(paused)", menu);
+        Assert.Contains("[New Game]", menu);
+        game.Do("press Escape");
+        Assert.DoesNotContain("[New Game]", game.Do("screen"));
+
+        // New Game again from the overlay: back to the start, without loading the scene again.
+        game.Do("hold D 1.5");
+        game.Do("press Escape");
+        game.Do("click New Game");
+        Assert.True(game.RunUntil(() => game.Logs.Count(l => l.text == "Fresh game setup complete!") == 2));
+        Assert.Equal(Vector3.zero, PlayerPosition(game));
+        Assert.Equal("StartingArea", game.Find<SaveController>().GetCurrentActiveArea());
+        Assert.Single(game.Logs, l => l.text == "SaveController: Starting initialization...");
+    }
+
+    [Fact]
+    public void TheResetButtonReloadsTheScene()
+    {
+        using var game = new TestGame();
+        game.StartNewGame();
+        game.Do("press Tab");
+        game.Do("click Reset");
+        game.Do("wait 0.1");
+        Assert.Equal(2, game.Logs.Count(l => l.text == "SaveController: Starting initialization..."));
+        Assert.Contains("[New Game]", game.Do("screen"));
+    }
+
+    [Fact]
+    public void TheBenchSeatsThePlayerTypesARestMessageAndSaves()
+    {
+        using var game = new TestGame();
+        game.StartNewGame();
+        SitOnTheBench(game);
+        game.Do("wait 0.3");
+        Assert.Equal("Sitting", game.Find<Animator>("Bench").CurrentState);
+        game.Do("press E");
+        Assert.True(game.Logged("Must sit for"));
+        Assert.True(game.Find<Bench>().IsPlayerSitting());
+
+        Assert.True(game.RunUntil(() => game.Logged("Game saved successfully from bench!"), 4f));
+        Assert.True(game.Logged("Game saved successfully!"));
+        Assert.Contains(game.Find<Bench>().saveText.text, game.Do("screen"));
+        Assert.Equal("Sleeping", game.Find<Animator>("Bench").CurrentState);
+        Assert.True(File.Exists(game.SavePath));
+
+        game.Do("press E");
+        Assert.False(game.Find<Bench>().IsPlayerSitting());
+        Assert.Equal("Idle", game.Find<Animator>("Bench").CurrentState);
+    }
+
+    [Fact]
+    public void TheManualSaveButtonOnlySaysToUseABench()
+    {
+        using var game = new TestGame();
+        game.StartNewGame();
+        game.Do("press Tab");
+        game.Do("click Save");
+        Assert.True(game.Logged("Manual save disabled - use a bench to save your game"));
+        Assert.False(File.Exists(game.SavePath));
+    }
+
+    [Fact]
+    public void DyingReloadsTheSave()
+    {
+        using var game = new TestGame();
+        game.StartNewGame();
+        SaveAtTheBench(game);
+        Vector3 saved = PlayerPosition(game);
+        game.Do("hold A 0.5");
+        game.Do("menu Player \"Test Death\"");
+        Assert.True(game.RunUntil(() => game.Logged("Loading game after player death..."), 3f));
+        Assert.False(game.Find<PlayerHealth>().IsDead());
+        Assert.True(Vector3.Distance(saved, PlayerPosition(game)) < 0.01f);
+    }
+
+    [Fact]
+    public void WalkingAcrossTheBorderSwitchesTheActiveAreaAndDiscoversIt()
+    {
+        using var game = new TestGame();
+        game.StartNewGame();
+        Assert.Contains("StartingArea at", game.Do("screen"));
+        Assert.Empty(MapController_Dynamic.Instance.GetDiscoveredAreas());
+
+        game.Do("hold D 1.5");
+        string screen = game.Do("screen");
+        Assert.Contains("ForestArea at", screen);
+        Assert.DoesNotContain("StartingArea at", screen);
+        Assert.Equal("ForestArea", game.Find<CinemachineConfiner>().m_BoundingShape2D.name);
+        game.Do("press Tab");
+        Assert.Contains("ForestArea (you are here)", game.Do("screen"));
+        game.Do("press Tab");
+
+        game.Do("hold A 1.5");
+        Assert.Equal("StartingArea", game.Find<SaveController>().GetCurrentActiveArea());
+        Assert.Equal(2, MapController_Dynamic.Instance.GetDiscoveredAreas().Count);
+    }
+
+    [Theory]
+    [InlineData("")]
+    [InlineData("{ not json")]
+    public void AnEmptyOrBrokenSaveFileStartsAFreshGame(string saveText)
+    {
+        using var game = new TestGame("MainMenu", SaveFolderWith(saveText));
+        game.Do("click Continue");
+        game.Do("wait 0.2");
+        game.Do("click Continue");
+        Assert.True(game.RunUntil(() => game.Logged("Fresh game setup complete!")));
+        Assert.Equal("StartingArea", game.Find<SaveController>().GetCurrentActiveArea());
+    }
+
+    [Fact]
+    public void SavingIsBlockedWhileThePlayerIsDead()
+    {
+        string save = JsonUtility.ToJson(new SaveData
+        {
+            playerPosition = new Vector3(8.5f, 0, 0),
+            currentActiveArea = "ForestArea",
+            healthSaveData = new HealthSaveData { maxHealth = 100, isDead = true }
+        });
+        using var game = new TestGame("MainMenu", SaveFolderWith(save));
+        game.Do("click Continue");
+        game.Do("wait 0.2");
+        game.Do("click Continue");
+        Assert.True(game.RunUntil(() => game.Logged("Existing save game loaded successfully!")));
+        game.Do("wait 0.1");
+        game.Do("press E");
+        Assert.True(game.RunUntil(() => game.Logged("Save blocked - player is dead"), 4f));
+        Assert.Equal(save, File.ReadAllText(game.SavePath));
+    }
+}
