@@ -103,7 +103,7 @@ namespace UnityEngine
         public void Stop() => playStarted = -1f;
         public void PlayOneShot(AudioClip clip)
         {
-            if (clip == null) return;
+            if (clip == null) { Debug.LogError("PlayOneShot was called with a null AudioClip."); return; }
             lastPlayed = clip;
             Played?.Invoke(this, clip);
         }

@@ -1,0 +1,48 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class SoundTests
+{
+    static int Plays(TestGame game, string clip) => game.Logs.Count(l => l.text == "[Sound] SoundEffectManager plays " + clip);
+
+    [Fact]
+    public void MusicAndEffectsPlayThroughTheGame()
+    {
+        using var game = new TestGame();
+        Assert.Equal(1, Plays(game, "BackgroundMusic"));
+
+        game.StartNewGame();
+        game.Do("press Q");
+        SoundEffectManager.PlayVoice(SceneKit.Clip("Voice"), 1.5f);
+
+        Assert.Equal(2, Plays(game, "BackgroundMusic"));
+        Assert.Equal(1, Plays(game, "AttackSwing"));
+        Assert.Equal(1, Plays(game, "Voice"));
+        Assert.Empty(game.Errors);
+    }
+
+    [Fact]
+    public void MusicStartsOnceAndAgainAfterStop()
+    {
+        using var game = new TestGame("GameScene");
+        game.Do("click New Game");
+        Assert.True(game.RunUntil(() => game.Logged("Game scene background music started"), 1f));
+        Assert.Equal(1, Plays(game, "BackgroundMusic"));
+
+        var starter = game.Find<GameSceneMusicStarter>();
+        starter.StopMusic();
+        starter.StartMusic();
+        starter.StartMusic();
+        Assert.Equal(2, Plays(game, "BackgroundMusic"));
+    }
+
+    [Fact]
+    public void UnknownNamePlaysNothing()
+    {
+        using var game = new TestGame("GameScene");
+        SoundEffectManager.Play("NoSuchSound", false);
+        Assert.DoesNotContain(game.Logs, l => l.text.StartsWith("[Sound]") && l.text.Contains("NoSuchSound"));
+        Assert.Empty(game.Errors);
+    }
+}
