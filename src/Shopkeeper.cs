@@ -1,0 +1,17 @@
+using UnityEngine;
+
+/// <summary>
+/// A shopkeeper the player talks to through InteractionDetector; interacting opens its shop.
+/// </summary>
+public class Shopkeeper : MonoBehaviour, IInteractable
+{
+    public ShopData shopData;
+
+    public bool CanInteract() => true;
+
+    public void Interact()
+    {
+        if (ShopUIController.Instance != null)
+            ShopUIController.Instance.OpenShop(shopData);
+    }
+}
