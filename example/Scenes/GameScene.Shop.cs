@@ -20,7 +20,7 @@ public static partial class GameScene
         sword.itemName = "Iron Sword";
         sword.requiresTradeItem = true;
         sword.tradeItemPrefab = ItemPrefabs["Wood"];
-        sword.tradeItemQuantity = 2;
+        sword.tradeItemQuantity = 1;
         shopData.shopItems.Add(sword);
         var helmet = ShopEntry("LeatherHelmet", "The last one I have.", 40);
         helmet.itemName = "Leather Helmet";
@@ -28,7 +28,7 @@ public static partial class GameScene
         helmet.currentStock = 1;
         shopData.shopItems.Add(helmet);
 
-        var keeper = Sprite2D("Shopkeeper", "merchant", null, -4, 0);
+        var keeper = Sprite2D("Shopkeeper", "merchant", null, 0, 3);
         keeper.AddComponent<BoxCollider2D>().size = new Vector2(0.8f, 1f);
         keeper.AddComponent<Shopkeeper>().shopData = shopData;
 
