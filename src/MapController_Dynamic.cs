@@ -79,7 +79,7 @@ public class MapController_Dynamic : MonoBehaviour
             entry.transform.localPosition = area.transform.position * mapScale;
             bool isCurrent = area.name == currentAreaName;
             entry.GetComponent<Image>().color = isCurrent ? currentAreaColor : discoveredColor;
-            entry.GetComponentInChildren<Text>().text = isCurrent ? $"{area.name} (you are here)" : area.name;
+            entry.GetComponentInChildren<Text>(true).text = isCurrent ? $"{area.name} (you are here)" : area.name;
         }
     }
 }

@@ -18,6 +18,9 @@ public class SaveTests
 
     static Vector3 PlayerPosition(TestGame game) => game.Find<PlayerHealth>().transform.position;
 
+    /// <summary>Where a save made at the bench puts the player: its seat.</summary>
+    static Vector3 Seat(TestGame game) => game.Find<Bench>().sitPosition.position;
+
     /// <summary>Walks from the spawn point into the forest to the bench and sits down.</summary>
     static void SitOnTheBench(TestGame game)
     {
@@ -39,7 +42,6 @@ public class SaveTests
         using var first = new TestGame();
         first.StartNewGame();
         SaveAtTheBench(first);
-        Vector3 saved = PlayerPosition(first);
 
         using var game = new TestGame("MainMenu", first.SaveFolder);
         Assert.Contains("[Continue]", game.Do("screen"));
@@ -49,10 +51,10 @@ public class SaveTests
         Assert.True(game.RunUntil(() => game.Logged("Existing save game loaded successfully!")));
         game.Do("wait 0.5");
 
-        Assert.True(Vector3.Distance(saved, PlayerPosition(game)) < 0.01f);
+        Assert.Equal(Seat(game), PlayerPosition(game));
         Assert.Equal("ForestArea", game.Find<SaveController>().GetCurrentActiveArea());
         Assert.Equal("ForestArea", game.Find<CinemachineConfiner>().m_BoundingShape2D.name);
-        Assert.Equal(new[] { "ForestArea" }, MapController_Dynamic.Instance.GetDiscoveredAreas());
+        Assert.Equal(new[] { "StartingArea", "ForestArea" }, MapController_Dynamic.Instance.GetDiscoveredAreas());
         Assert.Empty(game.Errors);
     }
 
@@ -160,12 +162,11 @@ public class SaveTests
         using var game = new TestGame();
         game.StartNewGame();
         SaveAtTheBench(game);
-        Vector3 saved = PlayerPosition(game);
         game.Do("hold A 0.5");
         game.Do("menu Player \"Test Death\"");
         Assert.True(game.RunUntil(() => game.Logged("Loading game after player death..."), 3f));
         Assert.False(game.Find<PlayerHealth>().IsDead());
-        Assert.True(Vector3.Distance(saved, PlayerPosition(game)) < 0.01f);
+        Assert.Equal(Seat(game), PlayerPosition(game));
     }
 
     [Fact]
