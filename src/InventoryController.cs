@@ -14,11 +14,13 @@ public class InventoryController : MonoBehaviour
     public GameObject inventoryPanel;
     public GameObject slotPrefab;
     public int slotCount = 12;
+    public GameObject inventoryMenu; // The menu that shows the inventory panel
 
     /// <summary>Raised whenever the inventory's contents change.</summary>
     public event Action OnInventoryChanged;
 
     private List<Slot> slots = new List<Slot>();
+    private bool openedForStorage;
 
     void Awake()
     {
@@ -34,6 +36,25 @@ public class InventoryController : MonoBehaviour
             slot.name = $"InventorySlot{i + 1}";
             slots.Add(slot);
         }
+    }
+
+    /// <summary>
+    /// Shows the inventory menu beside a storage container; Barrel finds this by name.
+    /// </summary>
+    public void OpenInventory()
+    {
+        openedForStorage = !inventoryMenu.activeSelf;
+        inventoryMenu.SetActive(true);
+    }
+
+    /// <summary>Hides the inventory menu again, unless it was already open before OpenInventory.</summary>
+    public void CloseInventory()
+    {
+        if (openedForStorage)
+        {
+            inventoryMenu.SetActive(false);
+        }
+        openedForStorage = false;
     }
 
     public bool IsInitialized()

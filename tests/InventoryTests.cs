@@ -151,6 +151,9 @@ public class InventoryTests
         Assert.True(barrel.IsOpen());
         Assert.Equal("0:1x5", Contents(barrel.GetSaveData().barrelItems));
         Assert.Empty(Inventory.GetInventoryItems());
+        game.Do("press Tab");
+        Assert.False(PauseController.IsGamePaused);
+        Assert.Null(GameHost.FindObject("InventoryPanel"));
 
         barrel.ResetToInitialState();
         Assert.DoesNotContain(Engine.All<Item>(), i => i.transform.parent?.GetComponent<BarrelSlot>() != null);

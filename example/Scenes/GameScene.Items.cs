@@ -30,6 +30,7 @@ public static partial class GameScene
         var inventory = inventoryPanel.AddComponent<InventoryController>();
         inventory.inventoryPanel = inventoryPanel;
         inventory.slotPrefab = SlotPrefab<Slot>("Slot");
+        inventory.inventoryMenu = MenuCanvas;
 
         var hotbarPanel = Panel("HotbarPanel", HudCanvas.transform, 0, -300);
         var hotbar = hotbarPanel.AddComponent<HotbarController>();
@@ -55,7 +56,7 @@ public static partial class GameScene
         WorldItem("Coin", 8, -1);
         WorldItem("Wood", -1, -2);
 
-        // Barrel left of the spawn; its panel opens next to the Tab menu's inventory
+        // Barrel left of the spawn; its panel opens with the Tab menu's inventory (through InventoryController)
         var barrelPanel = Panel("BarrelPanel", HudCanvas.transform, 0, 200);
         Text("Title", barrelPanel.transform, "Barrel", 0, 80);
         var barrel = Sprite2D("Barrel", "barrel", null, -3, 0).AddComponent<Barrel>();
@@ -64,7 +65,6 @@ public static partial class GameScene
         barrel.slotPrefab = SlotPrefab<BarrelSlot>("BarrelSlot");
         barrel.barrelUI = barrelPanel;
         barrel.slotContainer = Panel("Slots", barrelPanel.transform).transform;
-        barrel.inventoryMenu = MenuCanvas;
     }
 
     /// <summary>
