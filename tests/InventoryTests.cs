@@ -38,7 +38,7 @@ public class InventoryTests
         MovePlayer(game, 3, -0.1f);
         Assert.False(drop);
         Assert.Contains("Picked up Apple", game.Do("screen"));
-        MovePlayer(game, 5, -0.1f);
+        MovePlayer(game, 4, -0.1f);
         Assert.Equal("0:1x2", Contents(Inventory.GetInventoryItems()));
         Assert.Empty(game.Errors);
     }
@@ -48,13 +48,13 @@ public class InventoryTests
     {
         using var game = new TestGame();
         game.StartNewGame();
-        MovePlayer(game, 7, -0.1f);
+        MovePlayer(game, 1, -1.1f);
         Assert.Equal(10, CurrencyController.Instance.CurrentCurrency);
         Assert.Empty(Inventory.GetInventoryItems());
         Assert.Contains("+10 coins (Coin)", game.Do("screen"));
 
         Inventory.SetInventoryItems(Enumerable.Range(0, 12).Select(i => Stack(i, "Wood", 64)).ToList());
-        MovePlayer(game, 5, -0.1f);
+        MovePlayer(game, 4, -0.1f);
         Assert.NotNull(GameHost.FindObject("Apple"));
         Assert.DoesNotContain(Inventory.GetInventoryItems(), i => i.itemID == 1);
     }
@@ -64,7 +64,7 @@ public class InventoryTests
     {
         using var game = new TestGame("GameScene");
         game.Do("wait 0.1");
-        var apples = Object.Instantiate(GameScene.ItemPrefabs["Apple"]).GetComponent<Item>();
+        var apples = Object.Instantiate(GameScene.ItemPrefabs["Apple"], new Vector3(50, 50, 0), Quaternion.identity).GetComponent<Item>();
         apples.quantity = 3;
         Inventory.SetInventoryItems(new List<InventorySaveData> { Stack(1, "Apple", 62) });
 
@@ -126,7 +126,7 @@ public class InventoryTests
 
         // The quantity passed is checked, not the dragged item's own
         var hotbarSlot = GameHost.FindObject("HotbarSlot1").GetComponent<HotbarSlot>();
-        var stack = Object.Instantiate(GameScene.ItemPrefabs["Wood"]);
+        var stack = Object.Instantiate(GameScene.ItemPrefabs["Wood"], new Vector3(50, 50, 0), Quaternion.identity);
         stack.GetComponent<Item>().quantity = 64;
         Assert.True(hotbarSlot.CanAcceptItem(stack, 1));
         Assert.Empty(game.Errors);

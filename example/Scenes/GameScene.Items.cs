@@ -50,10 +50,10 @@ public static partial class GameScene
         chest.itemPrefab = ItemPrefabs["Apple"];
         chest.openedSprite = Sprite("chest_open");
 
-        // Items lying along the path below the chest
-        WorldItem("Apple", 5, -1);
-        WorldItem("Coin", 7, -1);
-        WorldItem("Coin", 8, -1);
+        // Items lying below the chest and the spawn
+        WorldItem("Apple", 4, -1);
+        WorldItem("Coin", 1, -2);
+        WorldItem("Coin", 2, -2);
         WorldItem("Wood", -1, -2);
 
         // Barrel left of the spawn; its panel opens with the Tab menu's inventory (through InventoryController)
