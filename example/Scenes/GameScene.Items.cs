@@ -30,11 +30,19 @@ public static partial class GameScene
         var inventory = inventoryPanel.AddComponent<InventoryController>();
         inventory.inventoryPanel = inventoryPanel;
         inventory.slotPrefab = SlotPrefab<Slot>("Slot");
+        inventory.inventoryMenu = MenuCanvas;
 
         var hotbarPanel = Panel("HotbarPanel", HudCanvas.transform, 0, -300);
         var hotbar = hotbarPanel.AddComponent<HotbarController>();
         hotbar.hotbarPanel = hotbarPanel;
         hotbar.slotPrefab = SlotPrefab<HotbarSlot>("HotbarSlot");
+
+        // Pickup popups: one row (icon and text) per pickup
+        var popups = Panel("PickupPopups", HudCanvas.transform, 300, 200).AddComponent<ItemPickupUIController>();
+        popups.popupContainer = popups.transform;
+        popups.popupPrefab = GameObject.CreatePrefab("PickupPopup", typeof(RectTransform));
+        popups.popupPrefab.AddComponent<Image>();
+        Tmp("Text", popups.popupPrefab.transform);
 
         // Chest beside the path right of the spawn; it drops an apple below itself
         var chest = Sprite2D("Chest", "chest_closed", null, 3, 0).AddComponent<Chest>();
@@ -42,13 +50,13 @@ public static partial class GameScene
         chest.itemPrefab = ItemPrefabs["Apple"];
         chest.openedSprite = Sprite("chest_open");
 
-        // Items lying along the path below the chest
-        WorldItem("Apple", 5, -1);
-        WorldItem("Coin", 7, -1);
-        WorldItem("Coin", 8, -1);
+        // Items lying below the chest and the spawn
+        WorldItem("Apple", 4, -1);
+        WorldItem("Coin", 1, -2);
+        WorldItem("Coin", 2, -2);
         WorldItem("Wood", -1, -2);
 
-        // Barrel left of the spawn; its panel opens next to the Tab menu's inventory
+        // Barrel left of the spawn; its panel opens with the Tab menu's inventory (through InventoryController)
         var barrelPanel = Panel("BarrelPanel", HudCanvas.transform, 0, 200);
         Text("Title", barrelPanel.transform, "Barrel", 0, 80);
         var barrel = Sprite2D("Barrel", "barrel", null, -3, 0).AddComponent<Barrel>();
@@ -56,8 +64,7 @@ public static partial class GameScene
         barrel.barrelID = "Barrel_Spawn_1";
         barrel.slotPrefab = SlotPrefab<BarrelSlot>("BarrelSlot");
         barrel.barrelUI = barrelPanel;
-        barrel.slotContainer = Obj("Slots", barrelPanel.transform).transform;
-        barrel.inventoryMenu = MenuCanvas;
+        barrel.slotContainer = Panel("Slots", barrelPanel.transform).transform;
     }
 
     /// <summary>
@@ -78,6 +85,8 @@ public static partial class GameScene
         item.Name = name;
         item.icon = Sprite(sprite);
         go.AddComponent<BounceEffect>();
+        go.AddComponent<CanvasGroup>();
+        go.AddComponent<ItemDragHandler>();
         Tmp("Quantity", go.transform, "");
         ItemPrefabs[name] = go;
         return go;
