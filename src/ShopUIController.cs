@@ -317,7 +317,7 @@ public class ShopUIController : MonoBehaviour
         if (ProcessPayment(selectedShopItem))
         {
             // Give item to player
-            GiveItemToPlayer(selectedShopItem);
+            bool delivered = GiveItemToPlayer(selectedShopItem);
 
             // Mark as purchased
             selectedShopItem.PurchaseItem();
@@ -329,7 +329,8 @@ public class ShopUIController : MonoBehaviour
 
             // Stock is consumed by PurchaseItem, and a failed delivery adds one back in
             // RefundPurchase, so the net stock change on failure is zero.
-            Debug.Log($"Successfully purchased {selectedShopItem.itemName}!");
+            if (delivered)
+                Debug.Log($"Successfully purchased {selectedShopItem.itemName}!");
         }
     }
 
@@ -396,19 +397,21 @@ public class ShopUIController : MonoBehaviour
         return true;
     }
 
-    private void GiveItemToPlayer(ShopItem shopItem)
+    private bool GiveItemToPlayer(ShopItem shopItem)
     {
         if (shopItem.itemPrefab == null)
         {
             Debug.LogError("Shop item prefab is null!");
-            return;
+            RefundPurchase(shopItem);
+            return false;
         }
 
         // Check inventory system
         if (InventoryController.Instance == null || !InventoryController.Instance.IsInitialized())
         {
             Debug.LogError("InventoryController not available - cannot give item to player");
-            return;
+            RefundPurchase(shopItem);
+            return false;
         }
 
         bool success = InventoryController.Instance.AddItem(shopItem.itemPrefab);
@@ -431,6 +434,7 @@ public class ShopUIController : MonoBehaviour
             // Refund the purchase
             RefundPurchase(shopItem);
         }
+        return success;
     }
 
     /// <summary>

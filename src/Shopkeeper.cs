@@ -1,7 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// A shopkeeper the player talks to through InteractionDetector; interacting opens its shop.
+/// A shopkeeper the player talks to through InteractionDetector; interacting opens its shop and
+/// says so in a notification.
 /// </summary>
 public class Shopkeeper : MonoBehaviour, IInteractable
 {
@@ -13,5 +14,8 @@ public class Shopkeeper : MonoBehaviour, IInteractable
     {
         if (ShopUIController.Instance != null)
             ShopUIController.Instance.OpenShop(shopData);
+
+        if (ShopUINotifications.Instance != null)
+            ShopUINotifications.Instance.ShowInfo($"Trading with {shopData.shopkeeperName}");
     }
 }

@@ -104,6 +104,7 @@ public static partial class GameScene
         var notifications = Canvas("NotificationCanvas").AddComponent<ShopUINotifications>();
         notifications.notificationPanel = Panel("NotificationPanel", notifications.transform, 0, 300);
         notifications.notificationText = Tmp("NotificationText", notifications.notificationPanel.transform);
+        notifications.notificationDuration = 2f;
     }
 
     /// <summary>A shop entry selling one of the item prefabs for gold.</summary>
