@@ -13,12 +13,18 @@ public class SoundTests
         Assert.Equal(1, Plays(game, "BackgroundMusic"));
 
         game.StartNewGame();
+        game.Do("hold D 0.4"); // up to the chest
+        game.Do("press E");
         game.Do("press Q");
-        SoundEffectManager.PlayVoice(SceneKit.Clip("Voice"), 1.5f);
+        GameScene.Player.transform.position = GameHost.FindObject("Villager").transform.position + Vector3.right * 0.9f;
+        game.Do("wait 0.1");
+        game.Do("press E");
+        game.Do("wait 0.1");
 
         Assert.Equal(2, Plays(game, "BackgroundMusic"));
+        Assert.Equal(1, Plays(game, "Chest"));
         Assert.Equal(1, Plays(game, "AttackSwing"));
-        Assert.Equal(1, Plays(game, "Voice"));
+        Assert.True(Plays(game, "villager_voice") > 0);
         Assert.Empty(game.Errors);
     }
 
