@@ -49,7 +49,7 @@ public class InventoryTests
         using var game = new TestGame();
         game.StartNewGame();
         MovePlayer(game, 7, -0.1f);
-        Assert.Equal(10, CurrencyController.Instance.CurrentCurrency);
+        Assert.Equal(10, CurrencyController.Instance.TotalEarned);
         Assert.Empty(Inventory.GetInventoryItems());
         Assert.Contains("+10 coins (Coin)", game.Do("screen"));
 

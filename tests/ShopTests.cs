@@ -145,7 +145,7 @@ public class ShopTests
     {
         using var game = new TestGame();
         game.StartNewGame();
-        Give("Apple", 1);
+        Give("IronSword", 1);
         game.Do("press Tab");
         Assert.True(GameScene.MenuCanvas.activeSelf);
         Assert.Equal("100", Page("Coins"));
@@ -154,13 +154,12 @@ public class ShopTests
         Assert.Equal("0", Page("Quests completed"));
         Assert.Equal("1", Page("Items collected"));
 
-        var weaponSlot = game.Find<EquipmentSlot>("WeaponSlot");
-        weaponSlot.TryEquipItem(Object.Instantiate(GameScene.ItemPrefabs["IronSword"], weaponSlot.transform));
+        game.Do("drag IronSword WeaponSlot");
         game.Do("click Refresh");
         Assert.Contains("(5 + ", Page("Damage"));
         game.Do("click Unequip All");
         Assert.Equal("5", Page("Damage"));
-        Assert.Null(weaponSlot.currentItem);
+        Assert.Equal(1, Held("IronSword"));
 
         game.Do("click +100");
         game.Do("click -50");
