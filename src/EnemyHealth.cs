@@ -445,6 +445,7 @@ public class EnemyHealth : MonoBehaviour, IDamageable
         // Handle death state
         if (saveData.isDead)
         {
+            isDead = false; // Set by SetHealth above; Die returns at once while it is set
             Die();
         }
     }

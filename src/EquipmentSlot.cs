@@ -407,9 +407,8 @@ public class EquipmentSlot : MonoBehaviour
     {
         if (currentItem != null)
         {
-            // Destroy the item completely instead of just unequipping
-            Destroy(currentItem);
-            currentItem = null;
+            // Destroy the item completely instead of returning it
+            Destroy(UnequipCurrentItem());
 
             // Update UI
             UpdateSlotUI();
@@ -606,8 +605,7 @@ public class EquipmentSlot : MonoBehaviour
             // Clear current item first
             if (currentItem != null)
             {
-                Destroy(currentItem);
-                currentItem = null;
+                Destroy(UnequipCurrentItem());
             }
 
             // If no item, show empty slot
@@ -715,7 +713,7 @@ public class EquipmentSlot : MonoBehaviour
     }
 
     /// <summary>
-    /// Destroys the item without telling the weapon listeners.
+    /// Unequips and destroys the item, so the weapon listeners drop its stats.
     /// </summary>
     public void ResetToEmpty()
     {
@@ -723,8 +721,7 @@ public class EquipmentSlot : MonoBehaviour
         {
             if (currentItem != null)
             {
-                Destroy(currentItem);
-                currentItem = null;
+                Destroy(UnequipCurrentItem());
             }
             UpdateSlotUI();
             Debug.Log($"{slotType} slot reset to empty");

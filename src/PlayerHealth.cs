@@ -548,7 +548,7 @@ public class PlayerHealth : MonoBehaviour
     public void LoadHealthData(HealthSaveData healthData)
     {
         // Null leaves state unchanged. isDead is written directly, so Die's fade and death
-        // behavior do not run, and the regeneration coroutine is not restarted or stopped.
+        // behavior do not run; regeneration is restarted for a living player.
         if (healthData != null)
         {
             currentHealth = healthData.currentHealth;
@@ -573,6 +573,7 @@ public class PlayerHealth : MonoBehaviour
             {
                 // Ensure player is visible if alive
                 RestoreOriginalMaterials();
+                if (enableHealthRegen) StartHealthRegen();
             }
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -25,6 +26,24 @@ public class CombatTests
     {
         game.Find<PlayerHealth>().transform.position = game.Find<EnemyHealth>(enemy).transform.position + Vector3.left * 1.1f;
         game.Do("press D");
+    }
+
+    static float Damage(TestGame game) => game.Find<PlayerAttack>().GetCurrentAttackDamage();
+
+    /// <summary>Puts the items into the first inventory slots and opens the Tab menu.</summary>
+    static void OpenInventoryWith(TestGame game, params string[] items)
+    {
+        InventoryController.Instance.SetInventoryItems(items.Select((item, i) => new InventorySaveData
+            { slotIndex = i, itemID = GameScene.ItemPrefabs[item].GetComponent<Item>().ID, quantity = 1 }).ToList());
+        game.Do("press Tab");
+    }
+
+    static void SaveAtTheBench(TestGame game)
+    {
+        game.Do("hold D 1.7");
+        game.Do("press E");
+        Assert.True(game.RunUntil(() => game.Logged("Game saved successfully from bench!"), 4f));
+        game.Do("press E");
     }
 
     static void Die(TestGame game)
@@ -67,6 +86,75 @@ public class CombatTests
         Input.ReleaseKey(KeyCode.D);
         game.Do("wait 0.1");
         Assert.InRange(PlayerAt(game).x, 0f, 0.15f);
+    }
+
+    [Fact]
+    public void DraggingTheSwordToTheWeaponSlotEquipsItWithItsPresetStats()
+    {
+        using var game = NewGame();
+        OpenInventoryWith(game, "IronSword");
+        game.Do("drag IronSword WeaponSlot");
+        Assert.True(game.Logged("Weapon equipped: Iron Sword (+15 damage, x1 range)"));
+        Assert.Equal(20f, Damage(game));
+        game.Do("press Tab");
+        Assert.Contains("Weapon at (0.0, -0.5) iron_sword", game.Do("screen"));
+
+        var weapon = GameHost.FindObject("Weapon").transform;
+        StandLeftOf(game, "Slime");
+        Assert.Equal(-90f, weapon.localEulerAngles.z, 1);
+        game.Do("press Q");
+        Assert.NotEqual(-90f, weapon.localEulerAngles.z, 1);
+        game.Do("wait 0.5");
+        Assert.Equal(-90f, weapon.localEulerAngles.z, 1);
+        Assert.True(game.Logged("Player hit Slime for 20 damage with Iron Sword!"));
+        Assert.True(game.Find<EnemyHealth>("Slime").IsDead());
+    }
+
+    [Fact]
+    public void ClickingTheWeaponSlotPutsTheSwordBackAndDamageBackToBase()
+    {
+        using var game = NewGame();
+        OpenInventoryWith(game, "IronSword");
+        game.Do("drag IronSword WeaponSlot");
+        game.Do("click WeaponSlot");
+        Assert.Equal(5f, Damage(game));
+        Assert.Contains(InventoryController.Instance.GetInventoryItems(), i => i.itemID == GameScene.ItemPrefabs["IronSword"].GetComponent<Item>().ID);
+        Assert.DoesNotContain("Weapon at", game.Do("screen"));
+    }
+
+    [Fact]
+    public void OnlyWeaponsGoInTheWeaponSlotWhileOtherSlotsTakeAnyItem()
+    {
+        using var game = NewGame();
+        OpenInventoryWith(game, "Apple", "Wood");
+        game.Do("drag Apple WeaponSlot");
+        Assert.True(game.Logged("CanAcceptItem: Apple -> Weapon = False"));
+        Assert.Null(game.Find<EquipmentSlot>("WeaponSlot").currentItem);
+        Assert.Equal(2, InventoryController.Instance.GetInventoryItems().Count);
+        game.Do("drag Wood HelmetSlot");
+        Assert.Equal("Wood", game.Find<EquipmentSlot>("HelmetSlot").GetEquippedItemName());
+        Assert.Equal(5f, Damage(game));
+    }
+
+    [Fact]
+    public void NewGameAndLoadingASaveTakeTheWeaponBonusAway()
+    {
+        using var game = NewGame();
+        SaveAtTheBench(game);
+        OpenInventoryWith(game, "IronSword");
+        game.Do("drag IronSword WeaponSlot");
+        game.Do("press Tab");
+        Die(game);
+        Assert.True(game.RunUntil(() => game.Logged("Loaded empty slot for Weapon"), 3f));
+        Assert.Equal(5f, Damage(game));
+
+        OpenInventoryWith(game, "IronSword");
+        game.Do("drag IronSword WeaponSlot");
+        game.Do("press Tab");
+        game.Do("press Escape");
+        game.Do("click New Game");
+        Assert.True(game.RunUntil(() => game.Logged("Weapon slot reset to empty"), 3f));
+        Assert.Equal(5f, Damage(game));
     }
 
     [Fact]
@@ -171,22 +259,20 @@ public class CombatTests
     }
 
     [Fact]
-    public void DeathWithLoadSaveReloadsTheSaveAndRegenerationRunsAgain()
+    public void DeathWithLoadSaveRevivesWithoutASaveAndRegeneratesAfterLoadingOne()
     {
         using var game = NewGame();
+        var health = game.Find<PlayerHealth>();
         Die(game);
         game.Do("wait 1.2");
         Assert.True(game.Logged("No save file found! Player will respawn with default health."));
-        Assert.Equal(50f, game.Find<PlayerHealth>().GetCurrentHealth());
+        Assert.Equal(50f, health.GetCurrentHealth());
 
-        game.Find<SaveController>().SaveGame();
-        game.Do("hold D 0.4");
+        SaveAtTheBench(game);
         Die(game);
-        game.Do("wait 1.2");
-        Assert.True(game.Logged("Loading game after player death..."), string.Join("\n", game.Logs.Select(l => l.text).Where(t => t.Contains("ave"))));
-        Assert.True(game.RunUntil(() => !game.Find<PlayerHealth>().IsDead(), 2f));
-        Assert.Equal(Vector3.zero, PlayerAt(game));
-        Assert.True(game.RunUntil(() => game.Find<PlayerHealth>().GetCurrentHealth() > 50f, 5f), "regenerates");
+        Assert.True(game.RunUntil(() => game.Logged("Loading game after player death...") && !health.IsDead(), 3f));
+        float loaded = health.GetCurrentHealth();
+        Assert.True(game.RunUntil(() => health.GetCurrentHealth() > loaded, 4f), "regenerates");
     }
 
     [Fact]
@@ -204,18 +290,36 @@ public class CombatTests
     }
 
     [Fact]
-    public void DeadEnemiesComeBackOnNewGame()
+    public void KilledEnemiesComeBackAtTheBenchButTheSkeletonOnlyWithANewGame()
     {
-        using var game = NewGame();
-        game.Do("menu Slime \"Kill Enemy\"");
-        game.Do("menu Skeleton \"Kill Enemy\"");
-        game.Do("wait 3");
-        Assert.DoesNotContain("Slime at", game.Do("screen"));
+        using var first = NewGame();
+        first.Do("menu Slime \"Take 25 Damage\"");
+        first.Do("menu Skeleton \"Take 25 Damage\"");
+        first.Do("wait 0.3");
+        first.Do("menu Skeleton \"Take 25 Damage\"");
+        first.Do("wait 2.5");
+        Assert.DoesNotContain("Slime at", first.Do("screen"));
+        SaveAtTheBench(first);
+        string screen = first.Do("screen");
+        Assert.Contains("Slime at", screen);
+        Assert.DoesNotContain("Slime_Death", screen);
+        Assert.DoesNotContain("Skeleton at", screen);
+
+        // The save holds the dead skeleton; a restart loads it dead.
+        using var game = new TestGame("MainMenu", first.SaveFolder);
+        game.Do("click Continue");
+        game.Do("wait 0.2");
+        game.Do("click Continue");
+        Assert.True(game.RunUntil(() => game.Logged("Existing save game loaded successfully!")));
+        var skeleton = game.Find<EnemyHealth>("Skeleton");
+        Assert.True(skeleton.IsDead());
+        Assert.False(skeleton.gameObject.activeSelf);
+        Assert.False(skeleton.GetComponent<Collider2D>().enabled);
+
         game.Do("press Escape");
         game.Do("click New Game");
-        game.Do("wait 1");
-        Assert.Contains("Slime at", game.Do("screen"));
-        Assert.DoesNotContain("Slime_Death", game.Do("screen"));
+        game.Do("wait 0.5");
+        Assert.Contains("Skeleton at", game.Do("screen"));
         Assert.DoesNotContain("Skeleton_Death", game.Do("screen"));
     }
 }

@@ -85,6 +85,8 @@ public static partial class GameScene
         }
         skeletonAI.deathClip = Once(skeletonAnimator, "Skeleton_Death", 0.8f);
         EnemyParts(skeleton, skeletonAnimator, "Skeleton_01", 30f, 0f, ItemPrefabs["Coin"], 3, 5);
+        // The skeleton stays dead when the player rests at the bench; only a new game brings it back.
+        Set(skeleton.GetComponent<EnemyHealth>(), "canRespawnOnBenchRest", false);
 
         // ---- a safe area between the spawn point and the enemies ----
         var safeArea = Sprite2D("SafeArea", "safe_area", null, 14, 0);

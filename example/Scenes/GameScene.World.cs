@@ -51,8 +51,6 @@ public static partial class GameScene
         // Save and Reset buttons on the Tab menu.
         Button("SaveButton", MenuCanvas.transform, "Save", 300, -250).onClick.AddListener(saveController.ManualSave);
         Set(Obj("SceneReset").AddComponent<Reset>(), "resetButton", Button("ResetButton", MenuCanvas.transform, "Reset", 300, -310));
-
-        Player.GetComponent<PlayerHealth>().deathBehavior = PlayerHealth.DeathBehavior.LoadSave;
     }
 
     /// <summary>A map area: its ground, and its polygon as camera bounds (a trigger, so it blocks nothing).</summary>
