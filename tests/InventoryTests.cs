@@ -48,9 +48,8 @@ public class InventoryTests
     {
         using var game = new TestGame();
         game.StartNewGame();
-        int gold = CurrencyController.Instance.CurrentCurrency;
         MovePlayer(game, 1, -1.1f);
-        Assert.Equal(gold + 10, CurrencyController.Instance.CurrentCurrency);
+        Assert.Equal(10, CurrencyController.Instance.TotalEarned);
         Assert.Empty(Inventory.GetInventoryItems());
         Assert.Contains("+10 coins (Coin)", game.Do("screen"));
 
