@@ -48,7 +48,7 @@ public class InventoryTests
     {
         using var game = new TestGame();
         game.StartNewGame();
-        MovePlayer(game, 1, -1.1f);
+        MovePlayer(game, 1, -1.6f);
         Assert.Equal(10, CurrencyController.Instance.TotalEarned);
         Assert.Empty(Inventory.GetInventoryItems());
         Assert.Contains("+10 coins (Coin)", game.Do("screen"));

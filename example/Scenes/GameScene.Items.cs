@@ -52,9 +52,9 @@ public static partial class GameScene
 
         // Items lying below the chest and the spawn
         WorldItem("Apple", 4, -1);
-        WorldItem("Coin", 1, -2);
-        WorldItem("Coin", 2, -2);
-        WorldItem("Wood", -1, -2);
+        WorldItem("Coin", 1, -2.5f);
+        WorldItem("Coin", 2, -2.5f);
+        WorldItem("Wood", -1, -2.5f);
 
         // Barrel left of the spawn; its panel opens with the Tab menu's inventory (through InventoryController)
         var barrelPanel = Panel("BarrelPanel", HudCanvas.transform, 0, 200);
