@@ -67,17 +67,18 @@ public class NpcTests
         CollectApples(game);
         Assert.True(Quests.IsQuestCompleted(AppleQuest.questID));
 
+        int gold = CurrencyController.Instance.CurrentCurrency;
         TalkToVillager(game);
         Assert.True(game.RunUntil(() => Said == "Thanks for the apples, friend!", 1f));
         Assert.True(game.RunUntil(() => Quests.IsQuestHandedIn(AppleQuest.questID), 1.5f), "the quest was not handed in");
         Assert.False(Quests.IsQuestActive(AppleQuest.questID));
         Assert.Equal(1, InventoryController.Instance.GetItemCounts()[5]);
-        Assert.Equal(50, CurrencyController.Instance.CurrentCurrency);
+        Assert.Equal(gold + 50, CurrencyController.Instance.CurrentCurrency);
 
         TalkToVillager(game);
         Assert.True(game.RunUntil(() => !PauseController.IsGamePaused, 2f));
         Assert.Equal(1, InventoryController.Instance.GetItemCounts()[5]);
-        Assert.Equal(50, CurrencyController.Instance.CurrentCurrency);
+        Assert.Equal(gold + 50, CurrencyController.Instance.CurrentCurrency);
         Assert.Empty(game.Errors);
     }
 
@@ -87,7 +88,7 @@ public class NpcTests
         using var game = new TestGame();
         game.StartNewGame();
         var door = GameHost.FindObject("Door").GetComponent<Door>();
-        MovePlayer(game, 1.5f, -1.5f);
+        MovePlayer(game, 3, 1.5f);
 
         game.Do("press E");
         Assert.True(game.RunUntil(() => game.Logged("Door opened"), 3f));

@@ -26,12 +26,13 @@ public static partial class GameScene
         for (int i = 0; i < 3; i++)
             WorldItem("Apple", -3 - i, 3.6f);
 
-        // Three doors along the bottom: plain, opened by the handed-in quest, opened while holding wood.
-        Door("Door", 1.5f);
-        var questDoor = Door("QuestDoor", -3);
+        // Three doors: a plain one up right of the spawn; down left, one opened by the handed-in
+        // quest and one opened while holding wood.
+        Door("Door", 3, 3);
+        var questDoor = Door("QuestDoor", -3, -3);
         Set(questDoor, "requiresUnlock", true);
         Set(questDoor, "requiredQuestID", AppleQuestID);
-        var itemDoor = Door("ItemDoor", -5);
+        var itemDoor = Door("ItemDoor", -5, -3);
         Set(itemDoor, "requiresUnlock", true);
         Set(itemDoor, "requiredItemID", 2); // Wood
         WorldItem("Wood", -5.5f, 0.5f);
@@ -107,12 +108,12 @@ public static partial class GameScene
     }
 
     /// <summary>
-    /// A door at y = -3: the root holds the door, its animator and the interaction trigger; the
+    /// A door: the root holds the door, its animator and the interaction trigger; the
     /// blocking collider sits on a child, so opening it does not take the door out of reach.
     /// </summary>
-    static Door Door(string name, float x)
+    static Door Door(string name, float x, float y)
     {
-        var go = Sprite2D(name, "door_closed", null, x, -3);
+        var go = Sprite2D(name, "door_closed", null, x, y);
         go.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController()
             .AddState("Closed", 0.1f)
             .AddState("Opening", 0.3f, thenState: "Open")
