@@ -42,6 +42,7 @@ public class QuestObjective
 public class QuestProgress
 {
     public Quest quest; // Reference to original quest
+    public string questID; // Saved with the progress; JsonUtility keeps the quest reference only within one run
     public List<QuestObjective> objectives; // Copy of objectives with updated progress
 
     /// <summary>
@@ -50,6 +51,7 @@ public class QuestProgress
     public QuestProgress(Quest quest)
     {
         this.quest = quest;
+        this.questID = quest.questID;
         this.objectives = new List<QuestObjective>();
         foreach (var objective in quest.objectives)
         {
@@ -68,7 +70,7 @@ public class QuestProgress
     /// TrueForAll on an empty list is true, so a quest without objectives is complete immediately.
     /// </summary>
     public bool IsCompleted => objectives.TrueForAll(o => o.IsCompleted);
-    public string QuestID => quest.questID;
+    public string QuestID => questID;
 }
 
 [System.Serializable]

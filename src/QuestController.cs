@@ -77,7 +77,7 @@ public class QuestController : MonoBehaviour
                 if (objective.currentAmount != held)
                 {
                     objective.currentAmount = held;
-                    Debug.Log($"Quest {quest.quest.questName}: {objective.description} {held}/{objective.requiredAmount}");
+                    Debug.Log($"Quest {quest.QuestID}: {objective.description} {held}/{objective.requiredAmount}");
                 }
             }
         }
