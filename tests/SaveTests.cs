@@ -223,4 +223,20 @@ public class SaveTests
         Assert.True(game.RunUntil(() => game.Logged("Save blocked - player is dead"), 4f));
         Assert.Equal(save, File.ReadAllText(game.SavePath));
     }
+
+    [Fact]
+    public void QuestAndDoorIDsAreAssignedWhenTheyLoad()
+    {
+        using var game = new TestGame("GameScene");
+        Assert.Equal("Door_GameScene_-3.0_-3.0_0.0", game.Find<Door>("Door").GetDoorID());
+        Assert.False(game.Logged("Generated Door ID"));
+
+        var quest = ScriptableObject.CreateInstance<Quest>();
+        quest.questName = "Lost Cat";
+        quest.Loaded();
+        string id = quest.questID;
+        quest.Loaded();
+        Assert.Matches("^Lost Cat[0-9a-f-]{36}$", id);
+        Assert.Equal(id, quest.questID);
+    }
 }
