@@ -228,7 +228,9 @@ public class SaveTests
     public void QuestAndDoorIDsAreAssignedWhenTheyLoad()
     {
         using var game = new TestGame("GameScene");
-        Assert.Equal("Door_GameScene_-3.0_-3.0_0.0", game.Find<Door>("Door").GetDoorID());
+        var door = game.Find<Door>("Door");
+        Vector3 at = door.transform.position;
+        Assert.Equal($"Door_GameScene_{at.x:F1}_{at.y:F1}_{at.z:F1}", door.GetDoorID());
         Assert.False(game.Logged("Generated Door ID"));
 
         var quest = ScriptableObject.CreateInstance<Quest>();

@@ -9,9 +9,10 @@ public static partial class GameScene
     /// <summary>World: map areas, area transitions, map panel, bench, Reset, manual save button (save issue)</summary>
     static void BuildWorld()
     {
-        // Two map areas side by side, each the camera bounds of its part of the world.
-        var startingArea = Area("StartingArea", "grass", 0);
-        var forestArea = Area("ForestArea", "forest_floor", 12);
+        // Two map areas meeting at x = 6, each the camera bounds of its part of the world: the start
+        // around the spawn point, the forest with the enemies east of it.
+        var startingArea = Area("StartingArea", "grass", -3, 9, 6);
+        var forestArea = Area("ForestArea", "forest_floor", 18, 12, 16);
         var saveController = GameObject.Find("GameManagers").GetComponent<SaveController>();
         Set(saveController, "allMapAreas", new List<GameObject> { startingArea.gameObject, forestArea.gameObject });
         GameObject.Find("CM vcam1").GetComponent<CinemachineConfiner>().m_BoundingShape2D = startingArea;
@@ -51,15 +52,13 @@ public static partial class GameScene
         // Save and Reset buttons on the Tab menu.
         Button("SaveButton", MenuCanvas.transform, "Save", 300, -250).onClick.AddListener(saveController.ManualSave);
         Set(Obj("SceneReset").AddComponent<Reset>(), "resetButton", Button("ResetButton", MenuCanvas.transform, "Reset", 300, -310));
-
-        Player.GetComponent<PlayerHealth>().deathBehavior = PlayerHealth.DeathBehavior.LoadSave;
     }
 
     /// <summary>A map area: its ground, and its polygon as camera bounds (a trigger, so it blocks nothing).</summary>
-    static PolygonCollider2D Area(string name, string ground, float x)
+    static PolygonCollider2D Area(string name, string ground, float x, float halfWidth, float halfHeight)
     {
         var area = Sprite2D(name, ground, null, x, 0).AddComponent<PolygonCollider2D>();
-        area.points = new[] { new Vector2(-6, -4), new Vector2(6, -4), new Vector2(6, 4), new Vector2(-6, 4) };
+        area.points = new[] { new Vector2(-halfWidth, -halfHeight), new Vector2(halfWidth, -halfHeight), new Vector2(halfWidth, halfHeight), new Vector2(-halfWidth, halfHeight) };
         area.isTrigger = true;
         return area;
     }
@@ -68,7 +67,7 @@ public static partial class GameScene
     {
         var trigger = Obj(name, null, x, 0).AddComponent<BoxCollider2D>();
         trigger.isTrigger = true;
-        trigger.size = new Vector2(1, 8);
+        trigger.size = new Vector2(1, 12);
         Set(trigger.gameObject.AddComponent<MapTransition>(), "nextAreaBounds", nextArea);
     }
 }
