@@ -48,7 +48,7 @@ public class WaypointMover : MonoBehaviour
 
     void Update()
     {
-        if (PauseController.IsGamePaused || isWaiting || waypoints == null || waypoints.Length == 0)
+        if (PauseController.IsGamePaused || isWaiting)
             return;
 
         Vector3 target = waypoints[currentWaypointIndex].position;
