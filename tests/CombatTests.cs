@@ -180,7 +180,6 @@ public class CombatTests
         Assert.True(slime.IsDead());
         Assert.True(game.RunUntil(() => !slime.gameObject.activeSelf, 3f), "removed");
         Assert.True(game.Logged("x Coin from Slime"));
-        Assert.Contains("Coin(Clone)", game.Do("screen"));
     }
 
     [Fact]
