@@ -61,6 +61,7 @@ public static partial class GameScene
         var bat = Enemy("Bat", "bat", 22, 14);
         var batAI = bat.AddComponent<BatEnemy>();
         var batAnimator = new RuntimeAnimatorController { name = "BatAnimator" };
+        batAI.circleRadius = 1.5f; // close enough to be hit while it circles
         batAI.wingFlapClip = Loop(batAnimator, "Bat_WingFlap");
         batAI.deathClip = Once(batAnimator, "Bat_Death", 0.6f);
         EnemyParts(bat, batAnimator, "Bat_01", 15f, 5f, ItemPrefabs["Apple"], 1, 1);
