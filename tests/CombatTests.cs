@@ -66,7 +66,7 @@ public class CombatTests
     }
 
     [Fact]
-    public void PlayerStandsStillWhileAttackingPausedOrDisabled()
+    public void PlayerStandsStillWhileAttackingPausedOrSeated()
     {
         using var game = NewGame();
         game.Do("press Q");
@@ -78,14 +78,17 @@ public class CombatTests
         Assert.InRange(PlayerAt(game).x, 0f, 0.15f);
         game.Do("press Tab");
 
-        var movement = game.Find<PlayerMovement>();
-        movement.enabled = false;
-        Input.PressKey(KeyCode.D);
-        game.Do("wait 0.3");
-        Assert.Equal(Vector2.right, movement.GetMoveInput());
-        Input.ReleaseKey(KeyCode.D);
-        game.Do("wait 0.1");
-        Assert.InRange(PlayerAt(game).x, 0f, 0.15f);
+        // Seated at the bench, movement is disabled; moving still stands the player up once allowed.
+        game.Do("hold D 1.7");
+        game.Do("press E");
+        var seat = PlayerAt(game);
+        game.Do("hold D 0.3");
+        Assert.Equal(seat, PlayerAt(game));
+        Assert.True(game.Logged("more seconds..."));
+        game.Do("wait 2");
+        game.Do("hold D 0.3");
+        Assert.True(game.Logged("Player stopping sitting at bench"));
+        Assert.True(PlayerAt(game).x > seat.x + 0.5f);
     }
 
     [Fact]
@@ -96,6 +99,7 @@ public class CombatTests
         game.Do("drag IronSword WeaponSlot");
         Assert.True(game.Logged("Weapon equipped: Iron Sword (+15 damage, x1 range)"));
         Assert.Equal(20f, Damage(game));
+        Assert.Single(game.Logs, l => l.text == "Showing weapon: Iron Sword"); // told twice, shown once
         game.Do("press Tab");
         Assert.Contains("Weapon at (0.0, -0.5) iron_sword", game.Do("screen"));
 
@@ -108,6 +112,7 @@ public class CombatTests
         Assert.Equal(-90f, weapon.localEulerAngles.z, 1);
         Assert.True(game.Logged("Player hit Slime for 20 damage with Iron Sword!"));
         Assert.True(game.Find<EnemyHealth>("Slime").IsDead());
+        Assert.Empty(game.Errors);
     }
 
     [Fact]
@@ -180,6 +185,7 @@ public class CombatTests
         Assert.True(slime.IsDead());
         Assert.True(game.RunUntil(() => !slime.gameObject.activeSelf, 3f), "removed");
         Assert.True(game.Logged("x Coin from Slime"));
+        Assert.Empty(game.Errors);
     }
 
     [Fact]
@@ -320,5 +326,6 @@ public class CombatTests
         game.Do("wait 0.5");
         Assert.Contains("Skeleton at", game.Do("screen"));
         Assert.DoesNotContain("Skeleton_Death", game.Do("screen"));
+        Assert.Empty(game.Errors);
     }
 }
