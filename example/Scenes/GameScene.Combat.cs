@@ -114,7 +114,7 @@ public static partial class GameScene
         Obj("DamageExample").AddComponent<DamageExample>();
     }
 
-    /// <summary>An enemy body on layer "Enemy": sprite, rigidbody, collider, animator. Its AI script is added next.</summary>
+    /// <summary>An enemy body on layer "Enemy": sprite, rigidbody, collider. Its AI script is added next.</summary>
     static GameObject Enemy(string name, string sprite, float x, float y)
     {
         var go = Sprite2D(name, sprite, null, x, y);
