@@ -630,6 +630,13 @@ public class EquipmentSlot : MonoBehaviour
                 return;
             }
 
+            // Start has not run yet while the menu holding this slot was hidden at load
+            if (playerAttack == null)
+            {
+                playerAttack = FindObjectOfType<PlayerAttack>();
+                weaponVisualController = FindObjectOfType<WeaponVisualController>();
+            }
+
             // Parse item ID
             if (!int.TryParse(saveData.itemID, out int itemID))
             {
