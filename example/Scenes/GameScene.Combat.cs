@@ -61,6 +61,7 @@ public static partial class GameScene
         var bat = Enemy("Bat", "bat", 22, 14);
         var batAI = bat.AddComponent<BatEnemy>();
         var batAnimator = new RuntimeAnimatorController { name = "BatAnimator" };
+        batAI.circleRadius = 1.5f; // close enough to be hit while it circles
         batAI.wingFlapClip = Loop(batAnimator, "Bat_WingFlap");
         batAI.deathClip = Once(batAnimator, "Bat_Death", 0.6f);
         EnemyParts(bat, batAnimator, "Bat_01", 15f, 5f, ItemPrefabs["Apple"], 1, 1);
@@ -113,7 +114,7 @@ public static partial class GameScene
         Obj("DamageExample").AddComponent<DamageExample>();
     }
 
-    /// <summary>An enemy body on layer "Enemy": sprite, rigidbody, collider, animator. Its AI script is added next.</summary>
+    /// <summary>An enemy body on layer "Enemy": sprite, rigidbody, collider. Its AI script is added next.</summary>
     static GameObject Enemy(string name, string sprite, float x, float y)
     {
         var go = Sprite2D(name, sprite, null, x, y);
