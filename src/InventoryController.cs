@@ -115,6 +115,18 @@ public class InventoryController : MonoBehaviour
         return true;
     }
 
+    /// <summary>
+    /// Takes back an item the player wore (EquipmentSlot sends this name first): a copy goes into
+    /// the slots and the item itself is destroyed, as a picked-up world item is.
+    /// </summary>
+    public void AddItemToInventory(GameObject item)
+    {
+        if (AddItem(item))
+        {
+            Destroy(item);
+        }
+    }
+
     /// <summary>Item ID to the total quantity held.</summary>
     public Dictionary<int, int> GetItemCounts()
     {

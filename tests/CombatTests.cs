@@ -124,7 +124,9 @@ public class CombatTests
         game.Do("click WeaponSlot");
         Assert.Equal(5f, Damage(game));
         Assert.Contains(InventoryController.Instance.GetInventoryItems(), i => i.itemID == GameScene.ItemPrefabs["IronSword"].GetComponent<Item>().ID);
-        Assert.DoesNotContain("Weapon at", game.Do("screen"));
+        string screen = game.Do("screen");
+        Assert.DoesNotContain("Weapon at", screen);
+        Assert.DoesNotContain("IronSword at", screen); // taken back, not left lying in the world
     }
 
     [Fact]
