@@ -145,6 +145,7 @@ public class InventoryTests
         game.Do("press Tab");
         Assert.True(game.Logged("Barrel closed"));
         Assert.Null(GameHost.FindObject("BarrelPanel"));
+        Assert.Null(GameHost.FindObject("InventoryPanel")); // Tab closed the barrel without opening the menu
 
         game.Do("press E");
         var barrel = game.Find<Barrel>();

@@ -49,16 +49,11 @@ public static partial class GameScene
         Player.AddComponent<WeaponVisualController>();
         var detector = Player.AddComponent<InteractionDetector>();
         Player.AddComponent<PlayerItemCollector>();
-        PlayerInputs = Player.AddComponent<PlayerInput>();
-        PlayerInputs.Bind("Interact", KeyCode.E).AddListener(detector.OnInteract);
-        PlayerInputs.Bind("Attack", KeyCode.Mouse0).AddListener(Player.GetComponent<PlayerAttack>().Attack);
 
         var managers = Obj("GameManagers");
         managers.AddComponent<SaveController>();
         managers.AddComponent<PauseController>();
         Obj("CurrencyController").AddComponent<CurrencyController>();
-        var barrelInput = Obj("BarrelInputHandler").AddComponent<BarrelInputHandler>();
-        PlayerInputs.Bind("CloseInventory", KeyCode.Tab).AddListener(barrelInput.OnCloseInventory);
 
         HudCanvas = Canvas("HUD");
 
@@ -78,6 +73,14 @@ public static partial class GameScene
             Set(slot, "emptySlotSprite", Sprite("slot_empty"));
         }
         Obj("EquipmentController").AddComponent<EquipmentController>();
+
+        // The keys' readers come after MenuController, so Tab closing a barrel is not also read
+        // as opening the menu.
+        PlayerInputs = Player.AddComponent<PlayerInput>();
+        PlayerInputs.Bind("Interact", KeyCode.E).AddListener(detector.OnInteract);
+        PlayerInputs.Bind("Attack", KeyCode.Mouse0).AddListener(Player.GetComponent<PlayerAttack>().Attack);
+        var barrelInput = Obj("BarrelInputHandler").AddComponent<BarrelInputHandler>();
+        PlayerInputs.Bind("CloseInventory", KeyCode.Tab).AddListener(barrelInput.OnCloseInventory);
 
         // The in-game main menu overlay, shown at launch.
         OverlayCanvas = Canvas("InGameMenuCanvas");
