@@ -186,12 +186,12 @@ public class GameHost
     /// An active object by name (an instance's "(Clone)" may be left out), by path ending
     /// ("Panel/Slot"), or the n-th of that name ("Slot#3").
     /// </summary>
-    public static GameObject FindObject(string spec)
+    public static GameObject FindObject(string spec, bool includeInactive = false)
     {
         int index = 1;
         int hash = spec.LastIndexOf('#');
         if (hash > 0 && int.TryParse(spec.Substring(hash + 1), out int n)) { index = n; spec = spec.Substring(0, hash); }
-        var matches = Engine.SceneRoots().SelectMany(r => r.GetComponentsInChildren<Transform>())
+        var matches = Engine.SceneRoots().SelectMany(r => r.GetComponentsInChildren<Transform>(includeInactive))
             .Where(t => t.name.Equals(spec, StringComparison.OrdinalIgnoreCase) || t.name.Equals(spec + "(Clone)", StringComparison.OrdinalIgnoreCase) || Path(t).EndsWith("/" + spec, StringComparison.OrdinalIgnoreCase))
             .Select(t => t.gameObject).ToList();
         return index >= 1 && index <= matches.Count ? matches[index - 1] : null;
@@ -219,7 +219,8 @@ public class GameHost
 
     void RunContextMenu(string objectSpec, string label)
     {
-        var go = FindObject(objectSpec) ?? throw new ArgumentException($"No object '{objectSpec}'");
+        // The Inspector runs commands on inactive objects too.
+        var go = FindObject(objectSpec, true) ?? throw new ArgumentException($"No object '{objectSpec}'");
         foreach (var mb in go.GetComponents<MonoBehaviour>())
             foreach (var m in mb.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
                 if (m.GetCustomAttributes<UnityEngine.ContextMenu>().Any(a => a.menuItem.Equals(label, StringComparison.OrdinalIgnoreCase)))
