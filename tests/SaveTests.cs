@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using Cinemachine;
 using UnityEngine;
 using Xunit;
@@ -36,12 +38,86 @@ public class SaveTests
         game.Do("press E");
     }
 
+    /// <summary>
+    /// Puts the player there, as when walking up, and lets its triggers see what is in range. Items
+    /// are reached 0.9 away, by the pickup range only, as when walking onto them.
+    /// </summary>
+    static void MovePlayer(TestGame game, float x, float y)
+    {
+        GameScene.Player.transform.position = new Vector3(x, y, 0);
+        game.Do("wait 0.1");
+    }
+
+    /// <summary>
+    /// Opens the chest, takes an apple onto the hotbar, takes wood, buys the sword with it and
+    /// equips it, stores more wood in the barrel, opens a door, takes an apple and accepts the
+    /// villager's quest for it, and gets hurt.
+    /// </summary>
+    static void PlayAWhile(TestGame game)
+    {
+        MovePlayer(game, 2, 0);
+        game.Do("press E");
+        MovePlayer(game, 4, -0.1f);
+        MovePlayer(game, -1, -1.1f);
+        MovePlayer(game, 0, 2);
+        game.Do("press E");
+        game.Do("click Iron Sword");
+        game.Do("click PURCHASE");
+        game.Do("click Close");
+        game.Do("press Tab");
+        game.Do("drag IronSword WeaponSlot");
+        game.Do("drag Apple HotbarSlot1");
+        game.Do("press Tab");
+        MovePlayer(game, -5.5f, 1.4f);
+        MovePlayer(game, -2.2f, 0);
+        game.Do("press E");
+        game.Do("drag Wood BarrelSlot(Clone)");
+        game.Do("press E");
+        MovePlayer(game, 1.5f, -2);
+        game.Do("press E");
+        MovePlayer(game, -3, 2.7f);
+        var villager = GameHost.FindObject("Villager").transform.position;
+        MovePlayer(game, villager.x + 0.9f, villager.y);
+        game.Do("press E");
+        game.Do("wait 1");
+        game.Do("press E");
+        Assert.True(game.RunUntil(() => game.Do("screen").Contains("[Sure, I'll help]"), 4f));
+        game.Do("click Sure, I'll help");
+        Assert.True(game.RunUntil(() => !PauseController.IsGamePaused, 3f));
+        MovePlayer(game, 0, 0);
+        game.Do("press X");
+        game.Do("press X");
+    }
+
+    /// <summary>The save file, with the run-bound instance IDs left out.</summary>
+    static JsonObject Saved(TestGame game)
+        => (JsonObject)JsonNode.Parse(Regex.Replace(File.ReadAllText(game.SavePath), "\"instanceID\": -?\\d+", "\"instanceID\": 0"));
+
+    /// <summary>What the game saves now.</summary>
+    static JsonObject SaveNow(TestGame game)
+    {
+        game.Find<SaveController>().SaveGame();
+        return Saved(game);
+    }
+
     [Fact]
-    public void ContinueOnTheTitleMenuRestoresTheSaveAfterARestart()
+    public void ContinueOnTheTitleMenuRestoresEverySavedPieceAfterARestart()
     {
         using var first = new TestGame();
         first.StartNewGame();
+        PlayAWhile(first);
         SaveAtTheBench(first);
+        var saved = Saved(first);
+        Assert.Equal(2, saved["discoveredAreas"].AsArray().Count);
+        Assert.Single(saved["inventorySaveData"].AsArray());
+        Assert.Single(saved["hotbarSaveData"].AsArray());
+        Assert.Contains("\"weaponDamage\":15", saved["equipmentSaveData"].ToJsonString());
+        Assert.Contains("\"isOpened\":true", saved["chestSavaData"].ToJsonString());
+        Assert.Single(saved["barrelSaveData"][0]["barrelItems"].AsArray());
+        Assert.Contains("\"isOpen\":true", saved["doorSaveData"].ToJsonString());
+        Assert.Single(saved["questProgressData"].AsArray());
+        Assert.Equal(80, (int)saved["currencySaveData"]["totalSpent"]);
+        Assert.True((float)saved["healthSaveData"]["currentHealth"] < 100);
 
         using var game = new TestGame("MainMenu", first.SaveFolder);
         Assert.Contains("[Continue]", game.Do("screen"));
@@ -49,12 +125,14 @@ public class SaveTests
         game.Do("wait 0.2");
         game.Do("click Continue");
         Assert.True(game.RunUntil(() => game.Logged("Existing save game loaded successfully!")));
-        game.Do("wait 0.5");
-
+        var loaded = SaveNow(game);
+        foreach (var piece in saved.Where(p => p.Key != "barrelSaveData"))
+            Assert.Equal((piece.Key, piece.Value.ToJsonString()), (piece.Key, loaded[piece.Key].ToJsonString()));
+        Assert.True(game.RunUntil(() => game.Logged("Loaded barrel:")));
+        Assert.Equal(saved["barrelSaveData"].ToJsonString(), SaveNow(game)["barrelSaveData"].ToJsonString());
         Assert.Equal(Seat(game), PlayerPosition(game));
-        Assert.Equal("ForestArea", game.Find<SaveController>().GetCurrentActiveArea());
-        Assert.Equal("ForestArea", game.Find<CinemachineConfiner>().m_BoundingShape2D.name);
-        Assert.Equal(new[] { "StartingArea", "ForestArea" }, MapController_Dynamic.Instance.GetDiscoveredAreas());
+        Assert.Equal(20f, game.Find<PlayerAttack>().GetCurrentAttackDamage()); // the loaded sword's stats
+        Assert.True(QuestController.Instance.IsQuestActive(GameScene.AppleQuestID));
         Assert.Empty(game.Errors);
     }
 
