@@ -18,7 +18,17 @@ public class SaveTests
         return folder;
     }
 
+    /// <summary>Continue on the title menu, then on the in-game menu.</summary>
+    static void Continue(TestGame game)
+    {
+        game.Do("click Continue");
+        game.Do("wait 0.2");
+        game.Do("click Continue");
+    }
+
     static Vector3 PlayerPosition(TestGame game) => game.Find<PlayerHealth>().transform.position;
+
+    static string AreasOnThePlayerPage() => GameHost.FindObject("AreasdiscoveredLabel/Value").GetComponent<TMPro.TMP_Text>().text;
 
     /// <summary>Where a save made at the bench puts the player: its seat.</summary>
     static Vector3 Seat(TestGame game) => game.Find<Bench>().sitPosition.position;
@@ -121,9 +131,7 @@ public class SaveTests
 
         using var game = new TestGame("MainMenu", first.SaveFolder);
         Assert.Contains("[Continue]", game.Do("screen"));
-        game.Do("click Continue");
-        game.Do("wait 0.2");
-        game.Do("click Continue");
+        Continue(game);
         Assert.True(game.RunUntil(() => game.Logged("Existing save game loaded successfully!")));
         var loaded = SaveNow(game);
         foreach (var piece in saved.Where(p => p.Key != "barrelSaveData"))
@@ -253,7 +261,9 @@ public class SaveTests
         using var game = new TestGame();
         game.StartNewGame();
         Assert.Contains("StartingArea at", game.Do("screen"));
-        Assert.Empty(MapController_Dynamic.Instance.GetDiscoveredAreas());
+        game.Do("press Tab");
+        Assert.Equal("0", AreasOnThePlayerPage());
+        game.Do("press Tab");
 
         game.Do("hold D 1.5");
         string screen = game.Do("screen");
@@ -262,6 +272,7 @@ public class SaveTests
         Assert.Equal("ForestArea", game.Find<CinemachineConfiner>().m_BoundingShape2D.name);
         game.Do("press Tab");
         Assert.Contains("ForestArea (you are here)", game.Do("screen"));
+        Assert.Equal("2", AreasOnThePlayerPage());
         game.Do("press Tab");
 
         game.Do("hold A 1.5");
@@ -275,9 +286,7 @@ public class SaveTests
     public void AnEmptyOrBrokenSaveFileStartsAFreshGame(string saveText)
     {
         using var game = new TestGame("MainMenu", SaveFolderWith(saveText));
-        game.Do("click Continue");
-        game.Do("wait 0.2");
-        game.Do("click Continue");
+        Continue(game);
         Assert.True(game.RunUntil(() => game.Logged("Fresh game setup complete!")));
         Assert.Equal("StartingArea", game.Find<SaveController>().GetCurrentActiveArea());
     }
@@ -292,9 +301,7 @@ public class SaveTests
             healthSaveData = new HealthSaveData { maxHealth = 100, isDead = true }
         });
         using var game = new TestGame("MainMenu", SaveFolderWith(save));
-        game.Do("click Continue");
-        game.Do("wait 0.2");
-        game.Do("click Continue");
+        Continue(game);
         Assert.True(game.RunUntil(() => game.Logged("Existing save game loaded successfully!")));
         game.Do("wait 0.1");
         game.Do("press E");
