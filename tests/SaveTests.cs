@@ -58,6 +58,13 @@ public class SaveTests
         game.Do("wait 0.1");
     }
 
+    /// <summary>Puts the player next to the named object, as when walking up to it.</summary>
+    static void MoveNextTo(TestGame game, string name, float dx, float dy)
+    {
+        Vector3 at = GameHost.FindObject(name).transform.position;
+        MovePlayer(game, at.x + dx, at.y + dy);
+    }
+
     /// <summary>
     /// Opens the chest, takes an apple onto the hotbar, takes wood, buys the sword with it and
     /// equips it, stores more wood in the barrel, opens a door, takes an apple and accepts the
@@ -65,11 +72,11 @@ public class SaveTests
     /// </summary>
     static void PlayAWhile(TestGame game)
     {
-        MovePlayer(game, 2, 0);
+        MoveNextTo(game, "Chest", -1, 0);
         game.Do("press E");
-        MovePlayer(game, 4, -0.1f);
-        MovePlayer(game, -1, -1.1f);
-        MovePlayer(game, 0, 2);
+        MoveNextTo(game, "Apple", 0, 0.9f);
+        MoveNextTo(game, "Wood", 0, 0.9f);
+        MoveNextTo(game, "Shopkeeper", 0, -1);
         game.Do("press E");
         game.Do("click Iron Sword");
         game.Do("click PURCHASE");
@@ -78,16 +85,15 @@ public class SaveTests
         game.Do("drag IronSword WeaponSlot");
         game.Do("drag Apple HotbarSlot1");
         game.Do("press Tab");
-        MovePlayer(game, -5.5f, 1.4f);
-        MovePlayer(game, -2.2f, 0);
+        MoveNextTo(game, "Wood", 0, 0.9f);
+        MoveNextTo(game, "Barrel", 0.8f, 0);
         game.Do("press E");
         game.Do("drag Wood BarrelSlot(Clone)");
         game.Do("press E");
-        MovePlayer(game, 1.5f, -2);
+        MoveNextTo(game, "Door", 0, -1);
         game.Do("press E");
-        MovePlayer(game, -3, 2.7f);
-        var villager = GameHost.FindObject("Villager").transform.position;
-        MovePlayer(game, villager.x + 0.9f, villager.y);
+        MoveNextTo(game, "WaypointA", 0, 0.7f); // below the first of the villager's apples
+        MoveNextTo(game, "Villager", 0.9f, 0);
         game.Do("press E");
         game.Do("wait 1");
         game.Do("press E");
@@ -125,7 +131,7 @@ public class SaveTests
         Assert.Contains("\"isOpened\":true", saved["chestSavaData"].ToJsonString());
         Assert.Single(saved["barrelSaveData"][0]["barrelItems"].AsArray());
         Assert.Contains("\"isOpen\":true", saved["doorSaveData"].ToJsonString());
-        Assert.Single(saved["questProgressData"].AsArray());
+        Assert.NotEqual(0, (int)saved["questProgressData"][0]["objectives"][0]["currentAmount"]);
         Assert.Equal(80, (int)saved["currencySaveData"]["totalSpent"]);
         Assert.True((float)saved["healthSaveData"]["currentHealth"] < 100);
 
@@ -140,7 +146,7 @@ public class SaveTests
         Assert.Equal(saved["barrelSaveData"].ToJsonString(), SaveNow(game)["barrelSaveData"].ToJsonString());
         Assert.Equal(Seat(game), PlayerPosition(game));
         Assert.Equal(20f, game.Find<PlayerAttack>().GetCurrentAttackDamage()); // the loaded sword's stats
-        Assert.True(QuestController.Instance.IsQuestActive(GameScene.AppleQuestID));
+        Assert.True(QuestController.Instance.IsQuestActive(game.Find<NPC>("Villager").dialogueData.quest.questID));
         Assert.Empty(game.Errors);
     }
 
