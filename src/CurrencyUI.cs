@@ -39,8 +39,8 @@ public class CurrencyUI : MonoBehaviour
         // Subscribe to currency events
         if (CurrencyController.Instance != null)
         {
-            // OnCurrencyChanged refreshes only the balance text; the statistics text updates
-            // through the earned and spent handlers.
+            // OnCurrencyChanged refreshes the statistics text too: a load or reset changes them
+            // without an earn or spend.
             CurrencyController.Instance.OnCurrencyChanged.AddListener(UpdateCurrencyDisplay);
             CurrencyController.Instance.OnCurrencyEarned.AddListener(OnCurrencyEarned);
             CurrencyController.Instance.OnCurrencySpent.AddListener(OnCurrencySpent);
@@ -83,6 +83,7 @@ public class CurrencyUI : MonoBehaviour
         {
             currencyText.text = currencyPrefix + newAmount.ToString(currencyFormat);
         }
+        UpdateStatisticsDisplay();
     }
 
     /// <summary>

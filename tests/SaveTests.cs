@@ -147,6 +147,7 @@ public class SaveTests
         Assert.Equal(Seat(game), PlayerPosition(game));
         Assert.Equal(20f, game.Find<PlayerAttack>().GetCurrentAttackDamage()); // the loaded sword's stats
         Assert.True(QuestController.Instance.IsQuestActive(game.Find<NPC>("Villager").dialogueData.quest.questID));
+        Assert.Contains("Total Spent: 80", game.Do("screen"));
         Assert.Empty(game.Errors);
     }
 
