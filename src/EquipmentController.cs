@@ -23,8 +23,8 @@ public class EquipmentController : MonoBehaviour
 
     private void Awake()
     {
-        // The first instance wins. Later copies destroy themselves without searching for slots, so
-        // they never touch the live instance's state.
+        // The first instance wins. A later copy comes with a reloaded scene: the live instance
+        // finds that scene's slots again, and the copy destroys itself.
         if (Instance == null)
         {
             Instance = this;
@@ -34,6 +34,7 @@ public class EquipmentController : MonoBehaviour
         else
         {
             Debug.LogWarning($"Duplicate EquipmentController found on {gameObject.name}. Destroying duplicate.");
+            Instance.ForceReinitialize();
             Destroy(gameObject);
         }
     }

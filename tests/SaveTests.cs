@@ -213,6 +213,8 @@ public class SaveTests
         game.Do("wait 0.1");
         Assert.Equal(2, game.Logs.Count(l => l.text == "SaveController: Starting initialization..."));
         Assert.Contains("[New Game]", game.Do("screen"));
+        // The equipment controller kept from the first load works with the reloaded slots
+        Assert.Equal(5, EquipmentController.Instance.GetEquipmentSaveData().Count);
     }
 
     [Fact]
