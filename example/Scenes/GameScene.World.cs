@@ -34,8 +34,9 @@ public static partial class GameScene
 
         // The bench in the forest, with its animator and the rest message on the HUD.
         var bench = Sprite2D("Bench", "bench", null, 9, 1).AddComponent<Bench>();
-        bench.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
-        bench.GetComponent<BoxCollider2D>().size = new Vector2(1.6f, 1.2f);
+        var seatRange = bench.gameObject.AddComponent<BoxCollider2D>();
+        seatRange.isTrigger = true;
+        seatRange.size = new Vector2(1.6f, 1.2f);
         bench.benchAnimator = bench.gameObject.AddComponent<Animator>();
         bench.benchAnimator.runtimeAnimatorController = new RuntimeAnimatorController()
             .AddState("Idle", 1f, loop: true)
