@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using Cinemachine;
 using UnityEngine;
 using Xunit;
@@ -16,7 +18,17 @@ public class SaveTests
         return folder;
     }
 
+    /// <summary>Continue on the title menu, then on the in-game menu.</summary>
+    static void Continue(TestGame game)
+    {
+        game.Do("click Continue");
+        game.Do("wait 0.2");
+        game.Do("click Continue");
+    }
+
     static Vector3 PlayerPosition(TestGame game) => game.Find<PlayerHealth>().transform.position;
+
+    static string AreasOnThePlayerPage() => GameHost.FindObject("AreasdiscoveredLabel/Value").GetComponent<TMPro.TMP_Text>().text;
 
     /// <summary>Where a save made at the bench puts the player: its seat.</summary>
     static Vector3 Seat(TestGame game) => game.Find<Bench>().sitPosition.position;
@@ -36,25 +48,106 @@ public class SaveTests
         game.Do("press E");
     }
 
+    /// <summary>
+    /// Puts the player there, as when walking up, and lets its triggers see what is in range. Items
+    /// are reached 0.9 away, by the pickup range only, as when walking onto them.
+    /// </summary>
+    static void MovePlayer(TestGame game, float x, float y)
+    {
+        GameScene.Player.transform.position = new Vector3(x, y, 0);
+        game.Do("wait 0.1");
+    }
+
+    /// <summary>Puts the player next to the named object, as when walking up to it.</summary>
+    static void MoveNextTo(TestGame game, string name, float dx, float dy)
+    {
+        Vector3 at = GameHost.FindObject(name).transform.position;
+        MovePlayer(game, at.x + dx, at.y + dy);
+    }
+
+    /// <summary>
+    /// Opens the chest, takes an apple onto the hotbar, takes wood, buys the sword with it and
+    /// equips it, stores more wood in the barrel, opens a door, takes an apple and accepts the
+    /// villager's quest for it, and gets hurt.
+    /// </summary>
+    static void PlayAWhile(TestGame game)
+    {
+        MoveNextTo(game, "Chest", -1, 0);
+        game.Do("press E");
+        MoveNextTo(game, "Apple", 0, 0.9f);
+        MoveNextTo(game, "Wood", 0, 0.9f);
+        MoveNextTo(game, "Shopkeeper", 0, -1);
+        game.Do("press E");
+        game.Do("click Iron Sword");
+        game.Do("click PURCHASE");
+        game.Do("click Close");
+        game.Do("press Tab");
+        game.Do("drag IronSword WeaponSlot");
+        game.Do("drag Apple HotbarSlot1");
+        game.Do("press Tab");
+        MoveNextTo(game, "Wood", 0, 0.9f);
+        MoveNextTo(game, "Barrel", 0.8f, 0);
+        game.Do("press E");
+        game.Do("drag Wood BarrelSlot(Clone)");
+        game.Do("press E");
+        MoveNextTo(game, "Door", 0, -1);
+        game.Do("press E");
+        MoveNextTo(game, "WaypointA", 0, 0.7f); // below the first of the villager's apples
+        MoveNextTo(game, "Villager", 0.9f, 0);
+        game.Do("press E");
+        game.Do("wait 1");
+        game.Do("press E");
+        Assert.True(game.RunUntil(() => game.Do("screen").Contains("[Sure, I'll help]"), 4f));
+        game.Do("click Sure, I'll help");
+        Assert.True(game.RunUntil(() => !PauseController.IsGamePaused, 3f));
+        MovePlayer(game, 0, 0);
+        game.Do("press X");
+        game.Do("press X");
+    }
+
+    /// <summary>The save file, with the run-bound instance IDs left out.</summary>
+    static JsonObject Saved(TestGame game)
+        => (JsonObject)JsonNode.Parse(Regex.Replace(File.ReadAllText(game.SavePath), "\"instanceID\": -?\\d+", "\"instanceID\": 0"));
+
+    /// <summary>What the game saves now.</summary>
+    static JsonObject SaveNow(TestGame game)
+    {
+        game.Find<SaveController>().SaveGame();
+        return Saved(game);
+    }
+
     [Fact]
-    public void ContinueOnTheTitleMenuRestoresTheSaveAfterARestart()
+    public void ContinueOnTheTitleMenuRestoresEverySavedPieceAfterARestart()
     {
         using var first = new TestGame();
         first.StartNewGame();
+        PlayAWhile(first);
         SaveAtTheBench(first);
+        var saved = Saved(first);
+        Assert.Equal(2, saved["discoveredAreas"].AsArray().Count);
+        Assert.Single(saved["inventorySaveData"].AsArray());
+        Assert.Single(saved["hotbarSaveData"].AsArray());
+        Assert.Contains("\"weaponDamage\":15", saved["equipmentSaveData"].ToJsonString());
+        Assert.Contains("\"isOpened\":true", saved["chestSavaData"].ToJsonString());
+        Assert.Single(saved["barrelSaveData"][0]["barrelItems"].AsArray());
+        Assert.Contains("\"isOpen\":true", saved["doorSaveData"].ToJsonString());
+        Assert.NotEqual(0, (int)saved["questProgressData"][0]["objectives"][0]["currentAmount"]);
+        Assert.Equal(80, (int)saved["currencySaveData"]["totalSpent"]);
+        Assert.True((float)saved["healthSaveData"]["currentHealth"] < 100);
 
         using var game = new TestGame("MainMenu", first.SaveFolder);
         Assert.Contains("[Continue]", game.Do("screen"));
-        game.Do("click Continue");
-        game.Do("wait 0.2");
-        game.Do("click Continue");
+        Continue(game);
         Assert.True(game.RunUntil(() => game.Logged("Existing save game loaded successfully!")));
-        game.Do("wait 0.5");
-
+        var loaded = SaveNow(game);
+        foreach (var piece in saved.Where(p => p.Key != "barrelSaveData"))
+            Assert.Equal((piece.Key, piece.Value.ToJsonString()), (piece.Key, loaded[piece.Key].ToJsonString()));
+        Assert.True(game.RunUntil(() => game.Logged("Loaded barrel:")));
+        Assert.Equal(saved["barrelSaveData"].ToJsonString(), SaveNow(game)["barrelSaveData"].ToJsonString());
         Assert.Equal(Seat(game), PlayerPosition(game));
-        Assert.Equal("ForestArea", game.Find<SaveController>().GetCurrentActiveArea());
-        Assert.Equal("ForestArea", game.Find<CinemachineConfiner>().m_BoundingShape2D.name);
-        Assert.Equal(new[] { "StartingArea", "ForestArea" }, MapController_Dynamic.Instance.GetDiscoveredAreas());
+        Assert.Equal(20f, game.Find<PlayerAttack>().GetCurrentAttackDamage()); // the loaded sword's stats
+        Assert.True(QuestController.Instance.IsQuestActive(game.Find<NPC>("Villager").dialogueData.quest.questID));
+        Assert.Contains("Total Spent: 80", game.Do("screen"));
         Assert.Empty(game.Errors);
     }
 
@@ -120,6 +213,8 @@ public class SaveTests
         game.Do("wait 0.1");
         Assert.Equal(2, game.Logs.Count(l => l.text == "SaveController: Starting initialization..."));
         Assert.Contains("[New Game]", game.Do("screen"));
+        // The equipment controller kept from the first load works with the reloaded slots
+        Assert.Equal(5, EquipmentController.Instance.GetEquipmentSaveData().Count);
     }
 
     [Fact]
@@ -175,7 +270,9 @@ public class SaveTests
         using var game = new TestGame();
         game.StartNewGame();
         Assert.Contains("StartingArea at", game.Do("screen"));
-        Assert.Empty(MapController_Dynamic.Instance.GetDiscoveredAreas());
+        game.Do("press Tab");
+        Assert.Equal("0", AreasOnThePlayerPage());
+        game.Do("press Tab");
 
         game.Do("hold D 1.5");
         string screen = game.Do("screen");
@@ -184,6 +281,7 @@ public class SaveTests
         Assert.Equal("ForestArea", game.Find<CinemachineConfiner>().m_BoundingShape2D.name);
         game.Do("press Tab");
         Assert.Contains("ForestArea (you are here)", game.Do("screen"));
+        Assert.Equal("2", AreasOnThePlayerPage());
         game.Do("press Tab");
 
         game.Do("hold A 1.5");
@@ -197,9 +295,7 @@ public class SaveTests
     public void AnEmptyOrBrokenSaveFileStartsAFreshGame(string saveText)
     {
         using var game = new TestGame("MainMenu", SaveFolderWith(saveText));
-        game.Do("click Continue");
-        game.Do("wait 0.2");
-        game.Do("click Continue");
+        Continue(game);
         Assert.True(game.RunUntil(() => game.Logged("Fresh game setup complete!")));
         Assert.Equal("StartingArea", game.Find<SaveController>().GetCurrentActiveArea());
     }
@@ -214,9 +310,7 @@ public class SaveTests
             healthSaveData = new HealthSaveData { maxHealth = 100, isDead = true }
         });
         using var game = new TestGame("MainMenu", SaveFolderWith(save));
-        game.Do("click Continue");
-        game.Do("wait 0.2");
-        game.Do("click Continue");
+        Continue(game);
         Assert.True(game.RunUntil(() => game.Logged("Existing save game loaded successfully!")));
         game.Do("wait 0.1");
         game.Do("press E");
