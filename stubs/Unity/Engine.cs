@@ -22,7 +22,7 @@ namespace UnityEngine
         static readonly List<(Object obj, float at)> pendingDestroy = new List<(Object, float)>();
         static readonly List<Invocation> invokes = new List<Invocation>();
         internal static readonly CoroutineScheduler Coroutines = new CoroutineScheduler();
-        static readonly FrameSynchronizationContext syncContext = new FrameSynchronizationContext();
+        static FrameSynchronizationContext syncContext = new FrameSynchronizationContext();
         static readonly Stopwatch clock = new Stopwatch();
         static double pacedUntil;
         static float fixedAccumulator;
@@ -52,8 +52,9 @@ namespace UnityEngine
             fixedAccumulator = 0;
             pacedUntil = 0;
             clock.Restart();
+            // A new context per session: continuations of a finished session's awaits never run in this one.
+            syncContext = new FrameSynchronizationContext();
             SynchronizationContext.SetSynchronizationContext(syncContext);
-            syncContext.Clear();
         }
 
         internal static void RegisterRoot(GameObject go) { if (!go.IsAsset && !roots.Contains(go)) roots.Add(go); }
@@ -303,7 +304,6 @@ namespace UnityEngine
             public override void Post(SendOrPostCallback d, object state) { lock (queue) queue.Enqueue((d, state)); }
             public override void Send(SendOrPostCallback d, object state) => Post(d, state);
             public override SynchronizationContext CreateCopy() => this;
-            public void Clear() { lock (queue) queue.Clear(); }
             public void Pump()
             {
                 int n;
