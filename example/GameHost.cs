@@ -268,7 +268,7 @@ public class GameHost
         if (button != null) sb.AppendLine($"{pad}[{Label(button)}]{(button.interactable ? "" : " (disabled)")}  <{t.name}>");
         else if (text != null && text.enabled && t.parent?.GetComponent<Button>() == null) { if (text.text != "") sb.AppendLine($"{pad}{text.text}"); }
         else if (tmp != null && tmp.enabled && t.parent?.GetComponent<Button>() == null) { if (tmp.text != "") sb.AppendLine($"{pad}{tmp.text}"); }
-        else if (slider != null) sb.AppendLine($"{pad}{t.name}: {slider.value:F0}/{slider.maxValue:F0}");
+        else if (slider != null) sb.AppendLine($"{pad}{t.name}: {slider.value.ToString("0.##", CultureInfo.InvariantCulture)}/{slider.maxValue.ToString("0.##", CultureInfo.InvariantCulture)}");
         else if (image != null && image.enabled && image.sprite != null && t.GetComponentsInChildren<Image>().Length == 1) sb.AppendLine($"{pad}<{t.name}: {image.sprite.name}>");
         foreach (Transform child in t)
             if (button == null || child.GetComponent<Button>() != null || (child.GetComponent<Text>() == null && child.GetComponent<TMP_Text>() == null))
