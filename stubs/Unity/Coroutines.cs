@@ -65,7 +65,7 @@ namespace UnityEngine
             if (co.running) co.stopRequested = true; else Finish(co);
         }
 
-        public void StopAll(MonoBehaviour owner, bool objectGone = false)
+        public void StopAll(MonoBehaviour owner)
         {
             foreach (var co in active.Where(c => c.owner == (object)owner).ToList()) Stop(co);
         }

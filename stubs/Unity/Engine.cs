@@ -62,7 +62,6 @@ namespace UnityEngine
 
         /// <summary>Every root GameObject of the loaded scenes, in creation order.</summary>
         public static IEnumerable<GameObject> SceneRoots() => roots.Where(r => !r.destroyed).ToList();
-        internal static IEnumerable<GameObject> SceneObjects() => AllSceneGameObjects();
         internal static IEnumerable<GameObject> AllSceneGameObjects()
         {
             var list = new List<GameObject>();
@@ -127,7 +126,7 @@ namespace UnityEngine
                 foreach (var b in o.components.OfType<Behaviour>().ToList())
                 {
                     if (active) Activate(b);
-                    else { Deactivate(b); if (b is MonoBehaviour mb) Coroutines.StopAll(mb, true); }
+                    else { Deactivate(b); if (b is MonoBehaviour mb) Coroutines.StopAll(mb); }
                 }
         }
 
@@ -178,7 +177,7 @@ namespace UnityEngine
                     if (c is Behaviour b)
                     {
                         if (wasActive) Deactivate(b);
-                        if (b is MonoBehaviour mb) Coroutines.StopAll(mb, true);
+                        if (b is MonoBehaviour mb) Coroutines.StopAll(mb);
                         if (b.awoken) Messages.Call(b, "OnDestroy", Array.Empty<object>(), false);
                     }
                     c.destroyed = true;
@@ -196,7 +195,7 @@ namespace UnityEngine
                 if (comp is Behaviour b)
                 {
                     if (comp.owner.activeInHierarchy) Deactivate(b);
-                    if (b is MonoBehaviour mb) Coroutines.StopAll(mb, true);
+                    if (b is MonoBehaviour mb) Coroutines.StopAll(mb);
                     if (b.awoken) Messages.Call(b, "OnDestroy", Array.Empty<object>(), false);
                 }
                 comp.owner.components.Remove(comp);
@@ -215,9 +214,7 @@ namespace UnityEngine
         internal static void ScheduleInvoke(MonoBehaviour mb, string method, float delay)
             => invokes.Add(new Invocation { target = mb, method = method, at = Time.time + delay });
         internal static void CancelInvoke(MonoBehaviour mb, string method)
-            => invokes.RemoveAll(i => i.target == (object)mb && (method == null || i.method == method));
-        internal static bool IsInvoking(MonoBehaviour mb, string method)
-            => invokes.Any(i => i.target == (object)mb && i.method == method);
+            => invokes.RemoveAll(i => i.target == (object)mb && i.method == method);
 
         // ---- the frame ----
 

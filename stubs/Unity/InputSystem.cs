@@ -24,7 +24,6 @@ namespace UnityEngine.InputSystem
             internal bool isPerformed;
             public bool performed => isPerformed;
             public bool started => isPerformed;
-            public bool canceled => !isPerformed;
             public InputAction action => actionRef;
         }
     }

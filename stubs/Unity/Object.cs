@@ -71,7 +71,7 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>() where T : Object
         {
             var result = new List<T>();
-            foreach (var go in Engine.SceneObjects())
+            foreach (var go in Engine.AllSceneGameObjects())
             {
                 if (!go.activeInHierarchy) continue;
                 if (go is T g) { result.Add(g); continue; }
@@ -171,7 +171,6 @@ namespace UnityEngine
         }
         public static GameObject FindWithTag(string tag) => Engine.AllSceneGameObjects().FirstOrDefault(g => g.activeInHierarchy && g.tag == tag);
         public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.AllSceneGameObjects().Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
 
         /// <summary>Host: creates a prefab asset, which lives outside every scene and never runs.</summary>
         public static GameObject CreatePrefab(string name, params Type[] components)
@@ -254,9 +253,6 @@ namespace UnityEngine
         public void StopAllCoroutines() => Engine.Coroutines.StopAll(this);
         public void Invoke(string methodName, float time) => Engine.ScheduleInvoke(this, methodName, time);
         public void CancelInvoke(string methodName) => Engine.CancelInvoke(this, methodName);
-        public void CancelInvoke() => Engine.CancelInvoke(this, null);
-        public bool IsInvoking(string methodName) => Engine.IsInvoking(this, methodName);
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class ScriptableObject : Object

@@ -84,10 +84,8 @@ namespace UnityEngine
         public float drag { get => m_Drag; set => m_Drag = Math.Max(0, value); }
         public float gravityScale { get => m_GravityScale; set => m_GravityScale = value; }
         public RigidbodyType2D bodyType { get => m_BodyType; set => m_BodyType = value; }
-        public bool isKinematic { get => m_BodyType == RigidbodyType2D.Kinematic; set => m_BodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
         public bool freezeRotation { get => m_FreezeRotation; set => m_FreezeRotation = value; }
         public Vector2 position { get => transform.position; set => transform.position = value; }
-        public void MovePosition(Vector2 p) => transform.position = p;
         public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force)
         {
             if (m_BodyType != RigidbodyType2D.Dynamic) return;

@@ -58,18 +58,16 @@ namespace UnityEngine
         public int sortingOrder { get => m_SortingOrder; set => m_SortingOrder = value; }
         public Material[] materials { get => (Material[])m_Materials.Clone(); set => m_Materials = (Material[])value.Clone(); }
         public Material material { get => m_Materials.Length > 0 ? m_Materials[0] : null; set => m_Materials = new[] { value }; }
-        public bool isVisible => m_Enabled && gameObject.activeInHierarchy;
     }
 
     public class SpriteRenderer : Renderer
     {
         [SerializeField] internal Sprite m_Sprite;
         [SerializeField] internal Color m_Color = Color.white;
-        [SerializeField] internal bool m_FlipX, m_FlipY;
+        [SerializeField] internal bool m_FlipX;
         public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
         public Color color { get => m_Color; set => m_Color = value; }
         public bool flipX { get => m_FlipX; set => m_FlipX = value; }
-        public bool flipY { get => m_FlipY; set => m_FlipY = value; }
     }
 
     public class AudioSource : Behaviour
@@ -78,7 +76,6 @@ namespace UnityEngine
         [SerializeField] internal bool m_Loop;
         [SerializeField] internal float m_Volume = 1f;
         [SerializeField] internal float m_Pitch = 1f;
-        [SerializeField] internal bool m_PlayOnAwake;
         float playStarted = -1f;
 
         /// <summary>Host: every sound started, with the source's object.</summary>
@@ -88,23 +85,18 @@ namespace UnityEngine
         public bool loop { get => m_Loop; set => m_Loop = value; }
         public float volume { get => m_Volume; set => m_Volume = Mathf.Clamp01(value); }
         public float pitch { get => m_Pitch; set => m_Pitch = value; }
-        public bool playOnAwake { get => m_PlayOnAwake; set => m_PlayOnAwake = value; }
         public bool isPlaying => m_Clip != null && playStarted >= 0 && (m_Loop || Time.unscaledTime - playStarted < m_Clip.length / Math.Max(0.01f, Math.Abs(m_Pitch)));
-        /// <summary>The last clip played on this source, one-shots included.</summary>
-        public AudioClip lastPlayed { get; private set; }
 
         public void Play()
         {
             if (m_Clip == null) return;
             playStarted = Time.unscaledTime;
-            lastPlayed = m_Clip;
             Played?.Invoke(this, m_Clip);
         }
         public void Stop() => playStarted = -1f;
         public void PlayOneShot(AudioClip clip)
         {
             if (clip == null) { Debug.LogError("PlayOneShot was called with a null AudioClip."); return; }
-            lastPlayed = clip;
             Played?.Invoke(this, clip);
         }
     }
@@ -192,9 +184,6 @@ namespace UnityEngine
         public void ResetTrigger(string name) => triggers.Remove(name);
         public void SetBool(string name, bool value) { values[name] = value; Evaluate(); }
         public bool GetBool(string name) => values.TryGetValue(name, out var v) && v is bool b && b;
-        public void SetFloat(string name, float value) => values[name] = value;
-        public float GetFloat(string name) => values.TryGetValue(name, out var v) && v is float f ? f : 0f;
-        public void SetInteger(string name, int value) => values[name] = value;
         public bool IsInTransition(int layerIndex) => false;
 
         public void Play(string stateName) => Play(stateName, 0, 0f);

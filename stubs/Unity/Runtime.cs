@@ -14,7 +14,6 @@ namespace UnityEngine
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float deltaTime => inFixedStep ? fixedDeltaTime : frameDelta;
-        public static float unscaledDeltaTime { get; private set; }
         public static float fixedDeltaTime { get; set; } = Engine.FrameStep;
         public static float realtimeSinceStartup => unscaledTime;
         public static int frameCount { get; private set; }
@@ -23,7 +22,6 @@ namespace UnityEngine
         internal static void Advance(float realDelta)
         {
             frameCount++;
-            unscaledDeltaTime = realDelta;
             unscaledTime += realDelta;
             frameDelta = realDelta * scale;
             time += frameDelta;
@@ -31,7 +29,7 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            scale = 1f; time = 0; unscaledTime = 0; frameDelta = 0; unscaledDeltaTime = 0; frameCount = 0;
+            scale = 1f; time = 0; unscaledTime = 0; frameDelta = 0; frameCount = 0;
             fixedDeltaTime = Engine.FrameStep;
         }
     }
@@ -39,7 +37,6 @@ namespace UnityEngine
     public static class Application
     {
         public static bool isPlaying { get; set; } = true;
-        public static bool isEditor => false;
         /// <summary>From UNITY_PERSISTENT_DATA_PATH, else a per-user folder.</summary>
         public static string persistentDataPath
         {
@@ -76,8 +73,6 @@ namespace UnityEngine
         public static void LogError(object message) => Write(LogType.Error, message);
         public static void LogError(object message, Object context) => Write(LogType.Error, message);
         public static void LogException(Exception e) => Write(LogType.Exception, e?.ToString());
-        public static void DrawLine(Vector3 a, Vector3 b, Color c) { }
-        public static void DrawRay(Vector3 a, Vector3 b, Color c) { }
     }
 
     public enum LogType { Error, Assert, Warning, Log, Exception }
@@ -87,13 +82,6 @@ namespace UnityEngine
         static readonly Dictionary<string, object> values = new Dictionary<string, object>();
         public static int GetInt(string key, int defaultValue = 0) => values.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
         public static void SetInt(string key, int value) => values[key] = value;
-        public static float GetFloat(string key, float defaultValue = 0) => values.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
-        public static void SetFloat(string key, float value) => values[key] = value;
-        public static string GetString(string key, string defaultValue = "") => values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
-        public static void SetString(string key, string value) => values[key] = value;
-        public static bool HasKey(string key) => values.ContainsKey(key);
-        public static void DeleteKey(string key) => values.Remove(key);
-        public static void Save() { }
     }
 
     public static class Gizmos
@@ -113,7 +101,6 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)] public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
     [AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
     [AttributeUsage(AttributeTargets.Field)] public sealed class TextAreaAttribute : Attribute { public TextAreaAttribute() { } public TextAreaAttribute(int min, int max) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float h) { } }
 
     /// <summary>Marks an inspector command; the host's "menu" command runs it by its label.</summary>
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]

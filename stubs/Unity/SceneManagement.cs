@@ -23,7 +23,6 @@ namespace UnityEngine.SceneManagement
 
         /// <summary>Host: adds a scene to the build settings; its build index is the order of registration.</summary>
         public static void RegisterScene(string name, Action build) => buildSettings.Add((name, build));
-        public static int sceneCountInBuildSettings => buildSettings.Count;
         public static Scene GetActiveScene() => active;
 
         public static void LoadScene(string sceneName)

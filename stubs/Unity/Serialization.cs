@@ -197,10 +197,6 @@ namespace UnityEngine
             return obj;
         }
 
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (JsonNode.Parse(json) is JsonObject root) Read(root, objectToOverwrite);
-        }
 
         static JsonObject Write(object obj, Type type)
         {

@@ -40,7 +40,6 @@ namespace UnityEngine
             get => parentRef == null ? m_LocalEuler : parentRef.eulerAngles + m_LocalEuler;
             set => m_LocalEuler = parentRef == null ? value : value - parentRef.eulerAngles;
         }
-        public Quaternion localRotation { get => Quaternion.Euler(m_LocalEuler); set => m_LocalEuler = value.eulerAngles; }
         public Quaternion rotation { get => Quaternion.Euler(eulerAngles); set => eulerAngles = value.eulerAngles; }
 
         public void SetParent(Transform newParent) => SetParent(newParent, true);
@@ -73,8 +72,6 @@ namespace UnityEngine
             return null;
         }
 
-        public int GetSiblingIndex() => parentRef == null ? 0 : parentRef.children.IndexOf(this);
-        public void SetAsLastSibling() { if (parentRef != null) { parentRef.children.Remove(this); parentRef.children.Add(this); } }
 
         internal string GetPath() => parentRef == null ? name : parentRef.GetPath() + "/" + name;
     }
