@@ -16,12 +16,7 @@ public class HotbarController : MonoBehaviour
 
     void Awake()
     {
-        for (int i = 0; i < slotCount; i++)
-        {
-            Slot slot = Instantiate(slotPrefab, hotbarPanel.transform).GetComponent<Slot>();
-            slot.name = $"HotbarSlot{i + 1}";
-            slots.Add(slot);
-        }
+        slots = InventoryController.BuildSlots(slotPrefab, hotbarPanel, slotCount, "HotbarSlot");
     }
 
     void Update()
@@ -38,7 +33,7 @@ public class HotbarController : MonoBehaviour
 
     private void UseItemInSlot(int index)
     {
-        Item item = slots[index].currentItem != null ? slots[index].currentItem.GetComponent<Item>() : null;
+        Item item = InventoryController.ItemIn(slots[index]);
         if (item != null)
         {
             item.UseItem();

@@ -25,17 +25,26 @@ public class InventoryController : MonoBehaviour
     void Awake()
     {
         Instance = this;
-        BuildSlots();
+        slots = BuildSlots(slotPrefab, inventoryPanel, slotCount, "InventorySlot");
     }
 
-    private void BuildSlots()
+    /// <summary>Slots from the slot prefab under a panel, named prefix1, prefix2, ... (shared with the hotbar).</summary>
+    public static List<Slot> BuildSlots(GameObject slotPrefab, GameObject panel, int count, string namePrefix)
     {
-        for (int i = 0; i < slotCount; i++)
+        List<Slot> built = new List<Slot>();
+        for (int i = 0; i < count; i++)
         {
-            Slot slot = Instantiate(slotPrefab, inventoryPanel.transform).GetComponent<Slot>();
-            slot.name = $"InventorySlot{i + 1}";
-            slots.Add(slot);
+            Slot slot = Instantiate(slotPrefab, panel.transform).GetComponent<Slot>();
+            slot.name = $"{namePrefix}{i + 1}";
+            built.Add(slot);
         }
+        return built;
+    }
+
+    /// <summary>The item held in a slot, or null when it is empty (shared with the hotbar).</summary>
+    public static Item ItemIn(Slot slot)
+    {
+        return slot.currentItem != null ? slot.currentItem.GetComponent<Item>() : null;
     }
 
     /// <summary>
@@ -81,7 +90,7 @@ public class InventoryController : MonoBehaviour
         int room = 0;
         foreach (Slot slot in slots)
         {
-            Item existing = slot.currentItem != null ? slot.currentItem.GetComponent<Item>() : null;
+            Item existing = ItemIn(slot);
             if (existing == null) room += itemToAdd.maxStackSize;
             else if (existing.ID == itemToAdd.ID) room += existing.GetRemainingStackSpace();
         }
@@ -94,7 +103,7 @@ public class InventoryController : MonoBehaviour
         int remaining = itemToAdd.quantity;
         foreach (Slot slot in slots)
         {
-            Item existing = slot.currentItem != null ? slot.currentItem.GetComponent<Item>() : null;
+            Item existing = ItemIn(slot);
             if (remaining > 0 && existing != null && existing.ID == itemToAdd.ID)
             {
                 remaining -= existing.AddToStackWithOverflow(remaining);
@@ -133,7 +142,7 @@ public class InventoryController : MonoBehaviour
         Dictionary<int, int> counts = new Dictionary<int, int>();
         foreach (Slot slot in slots)
         {
-            Item item = slot.currentItem != null ? slot.currentItem.GetComponent<Item>() : null;
+            Item item = ItemIn(slot);
             if (item != null)
             {
                 counts.TryGetValue(item.ID, out int count);
@@ -149,7 +158,7 @@ public class InventoryController : MonoBehaviour
         foreach (Slot slot in slots)
         {
             if (amount <= 0) break;
-            Item item = slot.currentItem != null ? slot.currentItem.GetComponent<Item>() : null;
+            Item item = ItemIn(slot);
             if (item == null || item.ID != itemID) continue;
 
             amount -= item.RemoveFromStack(amount);
@@ -185,7 +194,7 @@ public class InventoryController : MonoBehaviour
         List<InventorySaveData> items = new List<InventorySaveData>();
         for (int i = 0; i < slotList.Count; i++)
         {
-            Item item = slotList[i].currentItem != null ? slotList[i].currentItem.GetComponent<Item>() : null;
+            Item item = ItemIn(slotList[i]);
             if (item != null)
             {
                 items.Add(new InventorySaveData { itemID = item.ID, quantity = item.quantity, slotIndex = i });
