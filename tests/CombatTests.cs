@@ -203,6 +203,20 @@ public class CombatTests
     }
 
     [Fact]
+    public void LootDroppedBesideThePlayerIsCollectedOnce()
+    {
+        using var game = NewGame();
+        var slime = game.Find<EnemyHealth>("Slime");
+        SceneKit.Set(slime.GetComponent<EnemyDropSystem>(), "dropRadius", 0f);
+        game.Find<PlayerHealth>().transform.position = slime.transform.position + Vector3.left * 0.3f;
+        game.Do("menu Slime \"Kill Enemy\"");
+        Assert.True(game.RunUntil(() => game.Logged("x Coin from Slime"), 3f));
+        game.Do("wait 0.2");
+        int coins = int.Parse(game.Logs.First(l => l.text.StartsWith("Dropped ")).text.Split(' ')[1].TrimEnd('x'));
+        Assert.Equal(10 * coins, CurrencyController.Instance.TotalEarned);
+    }
+
+    [Fact]
     public void EnemiesHurtThePlayer()
     {
         using var game = NewGame();

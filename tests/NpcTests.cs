@@ -88,7 +88,8 @@ public class NpcTests
         using var game = new TestGame();
         game.StartNewGame();
         var door = GameHost.FindObject("Door").GetComponent<Door>();
-        MovePlayer(game, 3, 1.5f);
+        MovePlayer(game, 2, 1.7f);
+        MovePlayer(game, 2, 1.4f); // a small step back, the door still in range
 
         game.Do("press E");
         Assert.True(game.RunUntil(() => game.Logged("Door opened"), 3f));

@@ -139,7 +139,15 @@ public static partial class GameScene
         Set(health, "enemyID", id);
         Set(health, "maxHealth", maxHealth);
         Set(health, "deathDelay", 1f);
-        if (contactDamage > 0) go.AddComponent<EnemyAttack>().damage = contactDamage;
+        if (contactDamage > 0)
+        {
+            // Contact damage needs a trigger, reaching the player where a chase stops (1 unit): a
+            // child on the default layer, so an attack still finds one collider per enemy.
+            go.AddComponent<EnemyAttack>().damage = contactDamage;
+            var contact = Obj("ContactTrigger", go.transform).AddComponent<CircleCollider2D>();
+            contact.isTrigger = true;
+            contact.radius = 0.8f;
+        }
         Set(go.AddComponent<EnemyDropSystem>(), "dropItems", new List<DropItem> { new DropItem { itemPrefab = loot, minQuantity = min, maxQuantity = max } });
     }
 

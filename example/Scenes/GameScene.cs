@@ -39,16 +39,19 @@ public static partial class GameScene
         body.gravityScale = 0;
         body.freezeRotation = true;
         Player.AddComponent<BoxCollider2D>().size = new Vector2(0.6f, 0.8f);
-        var interactRange = Player.AddComponent<CircleCollider2D>();
-        interactRange.isTrigger = true;
-        interactRange.radius = 0.8f;
         Player.AddComponent<Animator>();
         Player.AddComponent<PlayerHealth>();
         Player.AddComponent<PlayerMovement>();
         Player.AddComponent<PlayerAttack>();
         Player.AddComponent<WeaponVisualController>();
-        var detector = Player.AddComponent<InteractionDetector>();
-        Player.AddComponent<PlayerItemCollector>();
+        // The interaction and pickup range is a child trigger, so its scripts hear that one collider
+        // and not the player's box as well.
+        var range = Obj("InteractionRange", Player.transform);
+        var interactRange = range.AddComponent<CircleCollider2D>();
+        interactRange.isTrigger = true;
+        interactRange.radius = 0.8f;
+        var detector = range.AddComponent<InteractionDetector>();
+        range.AddComponent<PlayerItemCollector>();
 
         var managers = Obj("GameManagers");
         managers.AddComponent<SaveController>();
