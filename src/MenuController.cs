@@ -14,6 +14,7 @@ public class MenuController : MonoBehaviour
     void Start()
     {
         menuCanvas.SetActive(false);
+        PauseController.SetPause(false); // the pause is static, so one left by a reload is lifted
     }
 
     void Update()

@@ -18,11 +18,12 @@ public class PauseController : MonoBehaviour
     }
 
     /// <summary>
-    /// Requests are ignored while the player is dead, so the pause state stays as it was at death.
+    /// Pausing is refused while the player is dead; lifting a pause is not, so a menu closed at
+    /// death does not leave the game paused.
     /// </summary>
     public static void SetPause(bool pause)
     {
-        if (playerHealth != null && playerHealth.IsDead())
+        if (pause && playerHealth != null && playerHealth.IsDead())
         {
             Debug.Log("Cannot pause/unpause - player is dead");
             return;

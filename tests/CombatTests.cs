@@ -261,13 +261,20 @@ public class CombatTests
     {
         using var game = NewGame("Respawn");
         game.Do("hold D 0.4");
+        game.Do("press Tab");
         Die(game);
+        Assert.True(game.Logged("Menu force closed due to player death"));
         Assert.Contains("DEAD", game.Do("screen"));
         game.Do("press Q");
         Assert.False(game.Logged("Player attacking in direction"));
         game.Do("wait 1.2");
         Assert.Equal(Vector3.zero, PlayerAt(game));
         Assert.True(game.Logged("Player revived with 50/100 health"));
+        // The menu closed at death leaves no pause behind
+        game.Do("hold D 0.3");
+        Assert.True(PlayerAt(game).x > 0.5f, "walks");
+        game.Do("press Tab");
+        Assert.True(game.Find<MenuController>().menuCanvas.activeSelf);
     }
 
     [Fact]

@@ -208,6 +208,7 @@ public class SaveTests
     {
         using var game = new TestGame();
         game.StartNewGame();
+        game.Find<SaveController>().SaveGame();
         game.Do("press Tab");
         game.Do("click Reset");
         game.Do("wait 0.1");
@@ -215,6 +216,14 @@ public class SaveTests
         Assert.Contains("[New Game]", game.Do("screen"));
         // The equipment controller kept from the first load works with the reloaded slots
         Assert.Equal(5, EquipmentController.Instance.GetEquipmentSaveData().Count);
+
+        // Continue plays on: the Tab menu's pause does not outlive the reload
+        game.Do("click Continue");
+        Assert.True(game.RunUntil(() => game.Logged("Existing save game loaded successfully!"), 3f));
+        game.Do("hold A 0.4");
+        Assert.True(PlayerPosition(game).x < -0.5f, "walks");
+        game.Do("press Tab");
+        Assert.True(game.Find<MenuController>().menuCanvas.activeSelf);
     }
 
     [Fact]
