@@ -858,6 +858,11 @@ public class EnemyHealth : MonoBehaviour, IDamageable
             skeletonEnemy.enabled = true;
         }
         
+        // Clear the enemy script's own death state, as the other reset paths do, and drop a
+        // removal still pending from the death
+        ResetEnemyComponentsDirect();
+        CancelInvoke(nameof(HandleDeath));
+        
         // Reset visual state
         if (spriteRenderer != null)
         {

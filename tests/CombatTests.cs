@@ -318,6 +318,27 @@ public class CombatTests
     }
 
     [Fact]
+    public void RevivedEnemiesLiveAndDieAgainWithTheirLoot()
+    {
+        using var game = NewGame();
+        string[] names = { "Slime", "Bat", "Skeleton" };
+        foreach (var name in names) game.Do($"menu {name} \"Kill Enemy\"");
+        game.Do("wait 2");
+        foreach (var name in names) game.Do($"menu {name} \"Revive Enemy\"");
+        game.Do("wait 0.6");
+        foreach (var name in names)
+        {
+            var enemy = game.Find<EnemyHealth>(name);
+            Assert.True(enemy.gameObject.activeSelf, name + " stays");
+            Assert.DoesNotContain("Death", enemy.GetComponent<Animator>().CurrentState);
+            game.Do($"menu {name} \"Kill Enemy\"");
+        }
+        Assert.True(game.RunUntil(() => names.All(n => !game.Find<EnemyHealth>(n).gameObject.activeSelf), 4f), "removed");
+        foreach (var name in names)
+            Assert.Equal(2, game.Logs.Count(l => l.text.StartsWith("Dropped ") && l.text.EndsWith("from " + name)));
+    }
+
+    [Fact]
     public void KilledEnemiesComeBackAtTheBenchButTheSkeletonOnlyWithANewGame()
     {
         using var first = NewGame();
