@@ -148,6 +148,7 @@ public class PlayerPageUI : MonoBehaviour
         if (playerLevelText != null)
         {
             int level = CalculatePlayerLevel();
+            PlayerPrefs.SetInt("PlayerLevel", level); // read by level-locked doors
             playerLevelText.text = level.ToString();
         }
         

@@ -133,6 +133,30 @@ public class NpcTests
     }
 
     [Fact]
+    public void TheLevelDoorOpensOnceThePlayerPageShowsLevelTwo()
+    {
+        using var game = new TestGame();
+        game.StartNewGame();
+        var levelDoor = GameHost.FindObject("LevelDoor").GetComponent<Door>();
+        game.Do("press Tab"); // the page stores the level it shows
+        game.Do("wait 0.1");
+        game.Do("press Tab");
+        MovePlayer(game, -7, -1.5f);
+        game.Do("press E");
+        Assert.True(game.Logged("Door: Player level: 1, Required: 2"));
+        Assert.False(levelDoor.IsUnlocked);
+
+        game.Do("press Tab");
+        for (int i = 0; i < 10; i++) game.Do("click +100");
+        game.Do("wait 1.1");
+        Assert.Equal("2", GameHost.FindObject("LevelLabel/Value").GetComponent<TMPro.TMP_Text>().text);
+        game.Do("press Tab");
+        game.Do("press E");
+        Assert.True(levelDoor.IsUnlocked);
+        Assert.True(game.RunUntil(() => levelDoor.IsOpen, 2f));
+    }
+
+    [Fact]
     public void QuestStatesFollowAcceptingTheInventoryHandingInLoadingAndReset()
     {
         using var game = new TestGame("GameScene");

@@ -26,8 +26,8 @@ public static partial class GameScene
         for (int i = 0; i < 3; i++)
             WorldItem("Apple", -3 - i, 3.6f);
 
-        // Three doors: a plain one up right of the spawn; down left, one opened by the handed-in
-        // quest and one opened while holding wood.
+        // Four doors: a plain one up right of the spawn; down left, one opened by the handed-in
+        // quest, one opened while holding wood and one opened from player level 2.
         Door("Door", 3, 3);
         var questDoor = Door("QuestDoor", -3, -3);
         Set(questDoor, "requiresUnlock", true);
@@ -36,6 +36,9 @@ public static partial class GameScene
         Set(itemDoor, "requiresUnlock", true);
         Set(itemDoor, "requiredItemID", 2); // Wood
         WorldItem("Wood", -5.5f, 0.5f);
+        var levelDoor = Door("LevelDoor", -7, -3);
+        Set(levelDoor, "requiresUnlock", true);
+        Set(levelDoor, "requiredPlayerLevel", 2);
     }
 
     static NPCDialogue VillagerDialogue()
