@@ -149,7 +149,7 @@ public class NpcTests
         game.Do("press Tab");
         for (int i = 0; i < 10; i++) game.Do("click +100");
         game.Do("wait 1.1");
-        Assert.Equal("2", GameHost.FindObject("LevelLabel/Value").GetComponent<TMPro.TMP_Text>().text);
+        Assert.Equal("2", ShopTests.Page("Level"));
         game.Do("press Tab");
         game.Do("press E");
         Assert.True(levelDoor.IsUnlocked);

@@ -28,8 +28,6 @@ public class SaveTests
 
     static Vector3 PlayerPosition(TestGame game) => game.Find<PlayerHealth>().transform.position;
 
-    static string AreasOnThePlayerPage() => GameHost.FindObject("AreasdiscoveredLabel/Value").GetComponent<TMPro.TMP_Text>().text;
-
     /// <summary>Where a save made at the bench puts the player: its seat.</summary>
     static Vector3 Seat(TestGame game) => game.Find<Bench>().sitPosition.position;
 
@@ -280,7 +278,7 @@ public class SaveTests
         game.StartNewGame();
         Assert.Contains("StartingArea at", game.Do("screen"));
         game.Do("press Tab");
-        Assert.Equal("0", AreasOnThePlayerPage());
+        Assert.Equal("0", ShopTests.Page("Areas discovered"));
         game.Do("press Tab");
 
         game.Do("hold D 1.5");
@@ -290,7 +288,7 @@ public class SaveTests
         Assert.Equal("ForestArea", game.Find<CinemachineConfiner>().m_BoundingShape2D.name);
         game.Do("press Tab");
         Assert.Contains("ForestArea (you are here)", game.Do("screen"));
-        Assert.Equal("2", AreasOnThePlayerPage());
+        Assert.Equal("2", ShopTests.Page("Areas discovered"));
         game.Do("press Tab");
 
         game.Do("hold A 1.5");

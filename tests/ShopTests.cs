@@ -26,7 +26,7 @@ public class ShopTests
     }
 
     /// <summary>The value under a player-page label, e.g. Page("Coins").</summary>
-    static string Page(string label) => GameHost.FindObject(label.Replace(" ", "") + "Label/Value").GetComponent<TMP_Text>().text;
+    internal static string Page(string label) => GameHost.FindObject(label.Replace(" ", "") + "Label/Value").GetComponent<TMP_Text>().text;
 
     [Fact]
     public void BuyingFromTheShopkeeper()
