@@ -342,13 +342,20 @@ public class CombatTests
     public void KilledEnemiesComeBackAtTheBenchButTheSkeletonOnlyWithANewGame()
     {
         using var first = NewGame();
+        // The slime dies touching the player: its contact damage ends with it, also once it is back.
+        StandLeftOf(first, "Slime");
+        first.Do("wait 0.2");
         first.Do("menu Slime \"Take 25 Damage\"");
+        int killed = first.Logs.Count;
         first.Do("menu Skeleton \"Take 25 Damage\"");
         first.Do("wait 0.3");
         first.Do("menu Skeleton \"Take 25 Damage\"");
         first.Do("wait 2.5");
         Assert.DoesNotContain("Slime at", first.Do("screen"));
+        first.Find<PlayerHealth>().transform.position = Vector3.zero;
         SaveAtTheBench(first);
+        first.Do("wait 1.2");
+        Assert.DoesNotContain(first.Logs.Skip(killed), l => l.text.StartsWith("Enemy dealt"));
         string screen = first.Do("screen");
         Assert.Contains("Slime at", screen);
         Assert.DoesNotContain("Slime_Death", screen);

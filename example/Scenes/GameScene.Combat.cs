@@ -122,7 +122,7 @@ public static partial class GameScene
         var body = go.AddComponent<Rigidbody2D>();
         body.gravityScale = 0;
         body.freezeRotation = true;
-        go.AddComponent<BoxCollider2D>().size = new Vector2(0.8f, 0.8f);
+        go.AddComponent<CircleCollider2D>().radius = 0.4f;
         return go;
     }
 
@@ -141,10 +141,10 @@ public static partial class GameScene
         Set(health, "deathDelay", 1f);
         if (contactDamage > 0)
         {
-            // Contact damage needs a trigger, reaching the player where a chase stops (1 unit): a
-            // child on the default layer, so an attack still finds one collider per enemy.
+            // Contact damage needs a trigger, reaching the player where a chase stops (1 unit): the
+            // body's one collider, so the death code switches it off and an attack hits it once.
             go.AddComponent<EnemyAttack>().damage = contactDamage;
-            var contact = Obj("ContactTrigger", go.transform).AddComponent<CircleCollider2D>();
+            var contact = go.GetComponent<CircleCollider2D>();
             contact.isTrigger = true;
             contact.radius = 0.8f;
         }
