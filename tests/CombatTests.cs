@@ -38,14 +38,6 @@ public class CombatTests
         game.Do("press Tab");
     }
 
-    static void SaveAtTheBench(TestGame game)
-    {
-        game.Do("hold D 1.7");
-        game.Do("press E");
-        Assert.True(game.RunUntil(() => game.Logged("Game saved successfully from bench!"), 4f));
-        game.Do("press E");
-    }
-
     static void Die(TestGame game)
     {
         for (int i = 0; i < 10; i++) game.Do("press X");
@@ -147,7 +139,7 @@ public class CombatTests
     public void NewGameAndLoadingASaveTakeTheWeaponBonusAway()
     {
         using var game = NewGame();
-        SaveAtTheBench(game);
+        SaveTests.SaveAtTheBench(game);
         OpenInventoryWith(game, "IronSword");
         game.Do("drag IronSword WeaponSlot");
         game.Do("press Tab");
@@ -296,7 +288,7 @@ public class CombatTests
         Assert.True(game.Logged("No save file found! Player will respawn with default health."));
         Assert.Equal(50f, health.GetCurrentHealth());
 
-        SaveAtTheBench(game);
+        SaveTests.SaveAtTheBench(game);
         Die(game);
         Assert.True(game.RunUntil(() => game.Logged("Loading game after player death...") && !health.IsDead(), 3f));
         float loaded = health.GetCurrentHealth();
@@ -353,7 +345,7 @@ public class CombatTests
         first.Do("wait 2.5");
         Assert.DoesNotContain("Slime at", first.Do("screen"));
         first.Find<PlayerHealth>().transform.position = Vector3.zero;
-        SaveAtTheBench(first);
+        SaveTests.SaveAtTheBench(first);
         first.Do("wait 1.2");
         Assert.DoesNotContain(first.Logs.Skip(killed), l => l.text.StartsWith("Enemy dealt"));
         string screen = first.Do("screen");
@@ -363,9 +355,7 @@ public class CombatTests
 
         // The save holds the dead skeleton; a restart loads it dead.
         using var game = new TestGame("MainMenu", first.SaveFolder);
-        game.Do("click Continue");
-        game.Do("wait 0.2");
-        game.Do("click Continue");
+        SaveTests.Continue(game);
         Assert.True(game.RunUntil(() => game.Logged("Existing save game loaded successfully!")));
         var skeleton = game.Find<EnemyHealth>("Skeleton");
         Assert.True(skeleton.IsDead());

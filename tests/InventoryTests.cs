@@ -7,13 +7,6 @@ public class InventoryTests
 {
     static InventoryController Inventory => InventoryController.Instance;
 
-    /// <summary>Puts the player there; items 0.9 below come into its pickup range, as when walking up.</summary>
-    static void MovePlayer(TestGame game, float x, float y)
-    {
-        GameScene.Player.transform.position = new Vector3(x, y, 0);
-        game.Do("wait 0.1");
-    }
-
     static string Contents(List<InventorySaveData> items)
         => string.Join(" ", items.Select(i => $"{i.slotIndex}:{i.itemID}x{i.quantity}"));
 
@@ -25,7 +18,7 @@ public class InventoryTests
     {
         using var game = new TestGame();
         game.StartNewGame();
-        MovePlayer(game, 1.8f, 0);
+        NpcTests.MovePlayer(game, 1.8f, 0);
         game.Do("press E");
 
         Assert.True(game.RunUntil(() => GameHost.FindObject("Apple(Clone)") != null, 2f), "the chest dropped nothing");
@@ -35,10 +28,10 @@ public class InventoryTests
         Assert.True(highest > -0.8f, "the drop did not bounce");
         Assert.Equal(new Vector3(3, -1, 0), drop.position);
 
-        MovePlayer(game, 3, -0.1f);
+        NpcTests.MovePlayer(game, 3, -0.1f);
         Assert.False(drop);
         Assert.Contains("Picked up Apple", game.Do("screen"));
-        MovePlayer(game, 4, -0.1f);
+        NpcTests.MovePlayer(game, 4, -0.1f);
         Assert.Equal("0:1x2", Contents(Inventory.GetInventoryItems()));
         Assert.Empty(game.Errors);
     }
@@ -48,13 +41,13 @@ public class InventoryTests
     {
         using var game = new TestGame();
         game.StartNewGame();
-        MovePlayer(game, 1, -1.6f);
+        NpcTests.MovePlayer(game, 1, -1.6f);
         Assert.Equal(10, CurrencyController.Instance.TotalEarned);
         Assert.Empty(Inventory.GetInventoryItems());
         Assert.Contains("+10 coins (Coin)", game.Do("screen"));
 
         Inventory.SetInventoryItems(Enumerable.Range(0, 12).Select(i => Stack(i, "Wood", 64)).ToList());
-        MovePlayer(game, 4, -0.1f);
+        NpcTests.MovePlayer(game, 4, -0.1f);
         Assert.NotNull(GameHost.FindObject("Apple"));
         Assert.DoesNotContain(Inventory.GetInventoryItems(), i => i.itemID == 1);
     }
@@ -138,7 +131,7 @@ public class InventoryTests
         using var game = new TestGame();
         game.StartNewGame();
         Inventory.SetInventoryItems(new List<InventorySaveData> { Stack(0, "Apple", 2), Stack(1, "Apple", 3) });
-        MovePlayer(game, -1.8f, 0);
+        NpcTests.MovePlayer(game, -1.8f, 0);
         game.Do("press E");
         game.Do("drag InventorySlot1/Apple BarrelSlot#1");
         game.Do("drag InventorySlot2/Apple BarrelSlot#1");

@@ -9,8 +9,11 @@ public class NpcTests
     static Quest AppleQuest => Villager.dialogueData.quest;
     static string Said => DialogueController.Instance.dialogueText.text;
 
-    /// <summary>Puts the player there, as when walking up, and lets its triggers see what is in range.</summary>
-    static void MovePlayer(TestGame game, float x, float y)
+    /// <summary>
+    /// Puts the player there, as when walking up, and lets its triggers see what is in range. Items
+    /// are reached 0.9 away, by the pickup range only, as when walking onto them.
+    /// </summary>
+    internal static void MovePlayer(TestGame game, float x, float y)
     {
         GameScene.Player.transform.position = new Vector3(x, y, 0);
         game.Do("wait 0.1");

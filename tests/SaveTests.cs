@@ -19,7 +19,7 @@ public class SaveTests
     }
 
     /// <summary>Continue on the title menu, then on the in-game menu.</summary>
-    static void Continue(TestGame game)
+    internal static void Continue(TestGame game)
     {
         game.Do("click Continue");
         game.Do("wait 0.2");
@@ -39,28 +39,18 @@ public class SaveTests
         Assert.True(game.Find<Bench>().IsPlayerSitting());
     }
 
-    static void SaveAtTheBench(TestGame game)
+    internal static void SaveAtTheBench(TestGame game)
     {
         SitOnTheBench(game);
         Assert.True(game.RunUntil(() => game.Logged("Game saved successfully from bench!"), 4f));
         game.Do("press E");
     }
 
-    /// <summary>
-    /// Puts the player there, as when walking up, and lets its triggers see what is in range. Items
-    /// are reached 0.9 away, by the pickup range only, as when walking onto them.
-    /// </summary>
-    static void MovePlayer(TestGame game, float x, float y)
-    {
-        GameScene.Player.transform.position = new Vector3(x, y, 0);
-        game.Do("wait 0.1");
-    }
-
     /// <summary>Puts the player next to the named object, as when walking up to it.</summary>
     static void MoveNextTo(TestGame game, string name, float dx, float dy)
     {
         Vector3 at = GameHost.FindObject(name).transform.position;
-        MovePlayer(game, at.x + dx, at.y + dy);
+        NpcTests.MovePlayer(game, at.x + dx, at.y + dy);
     }
 
     /// <summary>
@@ -98,7 +88,7 @@ public class SaveTests
         Assert.True(game.RunUntil(() => game.Do("screen").Contains("[Sure, I'll help]"), 4f));
         game.Do("click Sure, I'll help");
         Assert.True(game.RunUntil(() => !PauseController.IsGamePaused, 3f));
-        MovePlayer(game, 0, 0);
+        NpcTests.MovePlayer(game, 0, 0);
         game.Do("press X");
         game.Do("press X");
     }
