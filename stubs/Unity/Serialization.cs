@@ -197,7 +197,6 @@ namespace UnityEngine
             return obj;
         }
 
-
         static JsonObject Write(object obj, Type type)
         {
             var o = new JsonObject();

@@ -72,7 +72,6 @@ namespace UnityEngine
             return null;
         }
 
-
         internal string GetPath() => parentRef == null ? name : parentRef.GetPath() + "/" + name;
     }
 
