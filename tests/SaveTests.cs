@@ -31,19 +31,27 @@ public class SaveTests
     /// <summary>Where a save made at the bench puts the player: its seat.</summary>
     static Vector3 Seat(TestGame game) => game.Find<Bench>().sitPosition.position;
 
-    /// <summary>Walks from the spawn point into the forest to the bench and sits down.</summary>
-    static void SitOnTheBench(TestGame game)
+    /// <summary>Walks from the spawn point into the forest to the bench and sits down; returns the game time it sat at.</summary>
+    static float SitOnTheBench(TestGame game)
     {
         game.Do("hold D 1.7");
         game.Do("press E");
         Assert.True(game.Find<Bench>().IsPlayerSitting());
+        return Time.time;
+    }
+
+    /// <summary>Presses E once the bench's minimum sit time has passed since sat.</summary>
+    static void StandUp(TestGame game, float sat)
+    {
+        game.RunUntil(() => Time.time - sat >= game.Find<Bench>().minimumSitTime, 3f);
+        game.Do("press E");
     }
 
     internal static void SaveAtTheBench(TestGame game)
     {
-        SitOnTheBench(game);
+        float sat = SitOnTheBench(game);
         Assert.True(game.RunUntil(() => game.Logged("Game saved successfully from bench!"), 4f));
-        game.Do("press E");
+        StandUp(game, sat);
     }
 
     /// <summary>Puts the player next to the named object, as when walking up to it.</summary>
@@ -219,7 +227,7 @@ public class SaveTests
     {
         using var game = new TestGame();
         game.StartNewGame();
-        SitOnTheBench(game);
+        float sat = SitOnTheBench(game);
         game.Do("wait 0.3");
         Assert.Equal("Sitting", game.Find<Animator>("Bench").CurrentState);
         game.Do("press E");
@@ -232,7 +240,7 @@ public class SaveTests
         Assert.Equal("Sleeping", game.Find<Animator>("Bench").CurrentState);
         Assert.True(File.Exists(game.SavePath));
 
-        game.Do("press E");
+        StandUp(game, sat);
         Assert.False(game.Find<Bench>().IsPlayerSitting());
         Assert.Equal("Idle", game.Find<Animator>("Bench").CurrentState);
     }
