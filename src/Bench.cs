@@ -497,7 +497,7 @@ public class Bench : MonoBehaviour, IInteractable
             // Saving waits for the typing plus 0.5 s. A 26-character message at 0.05 s per step
             // takes 1.35 s, so the save comes about 1.85 s after sitting. Standing up before then
             // stops this coroutine and skips the save.
-            yield return StartCoroutine(TypewriterEffect(saveMessage));
+            yield return typewriterCoroutine = StartCoroutine(TypewriterEffect(saveMessage));
         }
         
         // Small delay to let player read the message
@@ -527,8 +527,8 @@ public class Bench : MonoBehaviour, IInteractable
     
     IEnumerator TypewriterEffect(string message)
     {
-        // This runs as its own coroutine, so the playerIsSitting check in the loop is what ends
-        // typing once the player stands.
+        // This runs as its own coroutine, typewriterCoroutine, which StopSitting stops; the
+        // playerIsSitting check in the loop ends typing too once the player stands.
         if (saveText == null || string.IsNullOrEmpty(message))
         {
             Debug.LogWarning("SaveText is null or message is empty!");

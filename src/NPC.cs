@@ -453,7 +453,7 @@ public class NPC : MonoBehaviour, IInteractable
             Debug.Log($"NPC {gameObject.name}: Starting end dialogue delay of {closeDelay} seconds");
             yield return new WaitForSeconds(closeDelay);
             // This path closes at once, unpauses the game and may pay the quest reward. The manual
-            // EndDialogue path does neither of those here.
+            // EndDialogue path pays it too, but leaves closing and unpausing to the dialogue UI.
             EndDialogueImmediate();
             yield break;
         }
@@ -632,6 +632,12 @@ public class NPC : MonoBehaviour, IInteractable
         bool autoClose = dialogueData != null ? dialogueData.autoCloseDialogue : true;
 
         Debug.Log($"NPC {gameObject.name}: Starting close dialogue delay - {closeDelay} seconds, auto-close: {autoClose}");
+
+        // A completed quest is handed in here too, as on the immediate path
+        if (questState == QuestState.Completed && dialogueData?.quest != null && QuestController.Instance != null && !QuestController.Instance.IsQuestHandedIn(dialogueData.quest.questID))
+        {
+            HandleQuestCompletion(dialogueData.quest);
+        }
 
         // Don't close immediately - use the dialogue UI's delay system
         isDialogueActive = false;

@@ -18,6 +18,9 @@ public class Reset : MonoBehaviour
     /// </summary>
     [SerializeField] private float delayBeforeOpeningUI = 0.1f;
 
+    // Set by a reset that reopens the UI; the loaded scene's Reset opens its own uiComponent
+    private static bool openUIOnNextLoad;
+
     private void Start()
     {
         // Attach button if assigned
@@ -26,17 +29,22 @@ public class Reset : MonoBehaviour
             // Paired with RemoveListener in OnDestroy, which matches this same method group.
             resetButton.onClick.AddListener(ResetScene);
         }
+
+        if (openUIOnNextLoad)
+        {
+            openUIOnNextLoad = false;
+            StartCoroutine(OpenUIAfterReload());
+        }
     }
 
     // Main reset function - Call this from buttons or other scripts
     public void ResetScene()
     {
-        // Store UI reference before reload if we need to reopen it
+        // Mark the UI to be reopened after the reload
         if (openUIAfterReload && uiComponent != null)
         {
-            // Since scene will be destroyed, we need to use a persistent reference
-            DontDestroyOnLoad(uiComponent);
-            StartCoroutine(OpenUIAfterReload());
+            // This object and the UI go with the old scene, so the reloaded scene's Reset opens its copy
+            openUIOnNextLoad = true;
         }
         
         // Reload current scene
@@ -48,10 +56,8 @@ public class Reset : MonoBehaviour
     {
         if (openUIAfterReload && uiComponent != null)
         {
-            // DontDestroyOnLoad only keeps root objects, so uiComponent must sit at the scene root
-            // to survive the load.
-            DontDestroyOnLoad(uiComponent);
-            StartCoroutine(OpenUIAfterReload());
+            // The loaded scene's Reset opens its own uiComponent
+            openUIOnNextLoad = true;
         }
         
         // This is the build-settings index; an index outside the build list does not load.

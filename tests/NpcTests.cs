@@ -61,8 +61,10 @@ public class NpcTests
         Assert.Empty(game.Errors);
     }
 
-    [Fact]
-    public void HandingInTheCollectedApplesPaysItsRewardsOnce()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void HandingInTheCollectedApplesPaysItsRewardsOnce(bool skipTheThanks)
     {
         using var game = new TestGame();
         game.StartNewGame();
@@ -72,6 +74,11 @@ public class NpcTests
 
         int gold = CurrencyController.Instance.CurrentCurrency;
         TalkToVillager(game);
+        if (skipTheThanks)
+        {
+            game.Do("press E"); // the whole line at once
+            game.Do("press E"); // closes it, through the dialogue box's delay
+        }
         Assert.True(game.RunUntil(() => Said == "Thanks for the apples, friend!", 1f));
         Assert.True(game.RunUntil(() => Quests.IsQuestHandedIn(AppleQuest.questID), 1.5f), "the quest was not handed in");
         Assert.False(Quests.IsQuestActive(AppleQuest.questID));

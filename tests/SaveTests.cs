@@ -220,6 +220,20 @@ public class SaveTests
         Assert.True(PlayerPosition(game).x < -0.5f, "walks");
         game.Do("press Tab");
         Assert.True(game.Find<MenuController>().menuCanvas.activeSelf);
+
+        // With a panel to reopen, as the scene's editor may set it: the reloaded scene's own panel
+        // opens once time runs again, and the old one goes with its scene
+        static GameObject HiddenPanel() { var panel = new GameObject("ResetPanel"); panel.SetActive(false); return panel; }
+        var before = HiddenPanel();
+        SceneKit.Set(game.Find<Reset>(), "uiComponent", before);
+        game.Do("click Reset");
+        var after = HiddenPanel();
+        SceneKit.Set(game.Find<Reset>(), "uiComponent", after);
+        game.Do("wait 0.1");
+        game.Do("click Continue");
+        game.Do("wait 0.2");
+        Assert.False(before);
+        Assert.True(after.activeSelf);
     }
 
     [Fact]
