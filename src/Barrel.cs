@@ -29,12 +29,12 @@ public class Barrel : MonoBehaviour, IInteractable
 
     private void Start()
     {
-        // The ID includes GetInstanceID, which can change between sessions, so set barrelID by
-        // hand for saves to match reliably.
+        // The ID is made from the scene and the x and y position, so two barrels at one spot share
+        // it and moving a barrel changes it; set barrelID by hand to keep such saves matching.
         if (string.IsNullOrEmpty(barrelID))
         {
             // Use more stable ID based on position and scene
-            barrelID = $"Barrel_{transform.position.x:F1}_{transform.position.z:F1}_{GetInstanceID()}";
+            barrelID = $"Barrel_{gameObject.scene.name}_{transform.position.x:F1}_{transform.position.y:F1}";
         }
         inventoryController = InventoryController.Instance;
         InitializeBarrelSlots();
@@ -235,11 +235,11 @@ public class Barrel : MonoBehaviour, IInteractable
         }
 
         // Clear any existing slots
-        foreach (Transform child in slotContainer)
+        for (int i = slotContainer.childCount - 1; i >= 0; i--)
         {
-            // Existing children are removed immediately so the container holds exactly
-            // storageSlots fresh slots.
-            DestroyImmediate(child.gameObject);
+            // Existing children are removed immediately, from the last so none is skipped, and the
+            // container holds exactly storageSlots fresh slots.
+            DestroyImmediate(slotContainer.GetChild(i).gameObject);
         }
 
         barrelSlots.Clear();

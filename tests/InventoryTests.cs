@@ -125,6 +125,39 @@ public class InventoryTests
         Assert.Empty(game.Errors);
     }
 
+    /// <summary>A second barrel, placed without an ID, whose slot panel already holds three slots.</summary>
+    static Barrel BarrelWithoutID(TestGame game)
+    {
+        var sceneBarrel = game.Find<Barrel>();
+        var barrel = new GameObject("StoreBarrel").AddComponent<Barrel>();
+        barrel.transform.position = new Vector3(6, -2, 0);
+        barrel.slotPrefab = sceneBarrel.slotPrefab;
+        barrel.slotContainer = new GameObject("StoreSlots").transform;
+        barrel.slotContainer.SetParent(sceneBarrel.barrelUI.transform);
+        for (int i = 0; i < 3; i++) Object.Instantiate(barrel.slotPrefab, barrel.slotContainer);
+        return barrel;
+    }
+
+    [Fact]
+    public void ABarrelWithoutAnIDBuildsFreshSlotsAndGetsItsItemsBackAfterARestart()
+    {
+        using var first = new TestGame();
+        first.StartNewGame();
+        var barrel = BarrelWithoutID(first);
+        first.Do("wait 0.2");
+        Assert.Equal(barrel.storageSlots, barrel.slotContainer.childCount);
+        barrel.LoadSaveData(new BarrelSaveData { barrelItems = new List<InventorySaveData> { Stack(2, "Apple", 3) } });
+        SaveTests.SaveAtTheBench(first);
+
+        using var game = new TestGame("MainMenu", first.SaveFolder);
+        game.Do("click Continue");
+        game.Do("wait 0.2");
+        barrel = BarrelWithoutID(game);
+        game.Do("click Continue");
+        Assert.True(game.RunUntil(() => game.Logged("Loaded barrel: " + barrel.GetBarrelID())));
+        Assert.Equal("2:1x3", Contents(barrel.GetSaveData().barrelItems));
+    }
+
     [Fact]
     public void BarrelKeepsDraggedItemsAndMergesEqualOnes()
     {
