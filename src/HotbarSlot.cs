@@ -30,12 +30,13 @@ public class HotbarSlot : Slot
     // Override to prevent stack operations for hotbar slots
     public override bool CanAcceptItem(GameObject item, int quantity)
     {
-        // This overload checks the quantity argument, not the item's own Item.quantity.
+        // This overload checks the quantity argument, and below also the item's own Item.quantity,
+        // as the whole item is what lands in the slot.
         if (!base.CanAcceptItem(item, quantity))
             return false;
             
         // Always reject if quantity > 1 for hotbar slots
-        if (isHotbarSlot && quantity > 1)
+        if (isHotbarSlot && (quantity > 1 || !CanAcceptItem(item)))
             return false;
             
         return true;

@@ -117,11 +117,11 @@ public class InventoryTests
         game.Do("press 1");
         Assert.True(game.Logged("Using item Wood"));
 
-        // The quantity passed is checked, not the dragged item's own
-        var hotbarSlot = GameHost.FindObject("HotbarSlot1").GetComponent<HotbarSlot>();
+        // A stack is refused even when the quantity passed is 1, as the whole item would land in the slot
+        var hotbarSlot = GameHost.FindObject("HotbarSlot2").GetComponent<HotbarSlot>();
         var stack = Object.Instantiate(GameScene.ItemPrefabs["Wood"], new Vector3(50, 50, 0), Quaternion.identity);
         stack.GetComponent<Item>().quantity = 64;
-        Assert.True(hotbarSlot.CanAcceptItem(stack, 1));
+        Assert.False(hotbarSlot.CanAcceptItem(stack, 1));
         Assert.Empty(game.Errors);
     }
 
