@@ -113,6 +113,13 @@ public class ShopTests
         game.Do("click Apple");
         game.Do("click PURCHASE");
         Assert.Equal(100, Gold);
+
+        // Nor can anything be delivered without the inventory.
+        Object.DestroyImmediate(InventoryController.Instance);
+        game.Do("click Leather Helmet");
+        game.Do("click PURCHASE");
+        Assert.Equal(100, Gold);
+        Assert.Contains("Stock: 1", game.Do("screen"));
         Assert.False(game.Logged("Successfully purchased"));
     }
 
