@@ -73,6 +73,8 @@ public class Chest : MonoBehaviour, IInteractable
             // The 600 ms wait runs after the 250 ms sprite swap has started, so the item appears
             // about 350 ms after the lid sprite changes.
             await Task.Delay(600); // wait for animation/sound
+            // A chest destroyed (say by a scene change) or closed again meanwhile drops nothing.
+            if (this == null || !IsOpened) return;
             
             Vector3 spawnPos = transform.position + Vector3.down;
             GameObject drop = Instantiate(itemPrefab, spawnPos, Quaternion.identity);
@@ -99,9 +101,10 @@ public class Chest : MonoBehaviour, IInteractable
         {
             if (IsOpened)
             {
-                // Because of this delay, a close request made within 250 ms of opening can be
-                // overwritten by the opened sprite that lands afterwards.
+                // The opened sprite lands after this delay, unless the chest was destroyed or
+                // closed again meanwhile.
                 await Task.Delay(250);
+                if (this == null || !IsOpened) return;
                 if(openedSprite != null)
                 {
                     spriteRenderer.sprite = openedSprite;
