@@ -585,7 +585,7 @@ public class PlayerAttack : MonoBehaviour
     private void EndAttack()
     {
         // Reached from AttackSequence and ForceEndAttack. It undoes every state that StartAttack
-        // and PlayAttackAnimation set.
+        // and PlayAttackAnimation set, except the coroutine reference.
         isAttacking = false;
         PlayerMovement.IsPlayerAttacking = false;
         hasDealtDamage = false; // Reset for next attack
@@ -607,8 +607,8 @@ public class PlayerAttack : MonoBehaviour
             animator.speed = 1f;
         }
         
-        // Clear coroutine reference
-        attackCoroutine = null;
+        // The coroutine reference is kept: a sequence still running after ForceEndAttack ended its
+        // attack is stopped by the next StartAttack.
         
         Debug.Log("Attack finished");
     }

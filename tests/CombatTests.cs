@@ -65,6 +65,15 @@ public class CombatTests
         game.Do("hold D 0.2");
         Assert.InRange(PlayerAt(game).x, 0f, 0.15f);
 
+        // Without a clip an attack ends on a timer; what is left of it does not end the next one early.
+        game.Do("wait 0.5");
+        game.Find<PlayerAttack>().attackDownClip = null;
+        game.Do("press Q");
+        game.Do("wait 0.9");
+        game.Do("press Q");
+        game.Do("hold D 0.2");
+        Assert.InRange(PlayerAt(game).x, 0f, 0.15f);
+
         game.Do("press Tab");
         game.Do("hold D 0.3");
         Assert.InRange(PlayerAt(game).x, 0f, 0.15f);
