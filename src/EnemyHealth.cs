@@ -425,10 +425,7 @@ public class EnemyHealth : MonoBehaviour, IDamageable
         SetHealth(saveData.currentHealth, saveData.maxHealth);
         
         // Restore bench rest respawn settings
-        if (saveData.canRespawnOnBenchRest)
-        {
-            canRespawnOnBenchRest = saveData.canRespawnOnBenchRest;
-        }
+        canRespawnOnBenchRest = saveData.canRespawnOnBenchRest;
         
         // A saved position of exactly (0,0,0) is treated as unset, and the current original spawn
         // position is kept.
@@ -437,10 +434,7 @@ public class EnemyHealth : MonoBehaviour, IDamageable
             originalSpawnPosition = saveData.originalSpawnPosition;
         }
         
-        if (saveData.respawnAtFullHealth)
-        {
-            respawnAtFullHealth = saveData.respawnAtFullHealth;
-        }
+        respawnAtFullHealth = saveData.respawnAtFullHealth;
         
         // Handle death state
         if (saveData.isDead)

@@ -118,6 +118,10 @@ public class SaveTests
         using var first = new TestGame();
         first.StartNewGame();
         PlayAWhile(first);
+        // A slime that no longer comes back at the bench, nor at full health
+        var slime = first.Find<EnemyHealth>("Slime");
+        slime.SetCanRespawnOnBenchRest(false);
+        SceneKit.Set(slime, "respawnAtFullHealth", false);
         SaveAtTheBench(first);
         var saved = Saved(first);
         Assert.Equal(2, saved["discoveredAreas"].AsArray().Count);
