@@ -441,7 +441,7 @@ public class PlayerHealth : MonoBehaviour
         // Start fade in effect if enabled
         if (enableDeathFade && playerRenderers.Length > 0)
         {
-            RestoreOriginalMaterials();
+            // The renderers keep the fade materials FadeOut gave them; FadeIn restores the originals
             fadeCoroutine = StartCoroutine(FadeIn());
             Debug.Log("Player revived - fading back in");
         }

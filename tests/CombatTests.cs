@@ -271,6 +271,7 @@ public class CombatTests
         game.Do("wait 1.2");
         Assert.Equal(Vector3.zero, PlayerAt(game));
         Assert.True(game.Logged("Player revived with 50/100 health"));
+        Assert.InRange(game.Find<SpriteRenderer>("Player").material.color.a, 0.1f, 0.5f); // fading back in
         // The menu closed at death leaves no pause behind
         game.Do("hold D 0.3");
         Assert.True(PlayerAt(game).x > 0.5f, "walks");
