@@ -625,11 +625,11 @@ public class SkeletonEnemy : MonoBehaviour
         if (spriteRenderer == null) return;
 
         // Check if current color is different from target
-        if (!ColorApproximatelyEqual(spriteRenderer.color, currentTargetColor))
+        if (!colorOverridden && !ColorApproximatelyEqual(spriteRenderer.color, currentTargetColor))
         {
             colorOverridden = true;
-            // The timer is re-armed every frame the colour differs, so the countdown starts only
-            // after the outside colour has been removed or stops changing.
+            // The timer is armed once when the difference is first seen, so the outside colour
+            // shows for COLOR_RESET_DELAY before the target colour is restored.
             colorResetTimer = COLOR_RESET_DELAY;
         }
 

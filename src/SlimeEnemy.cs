@@ -458,11 +458,11 @@ public class SlimeEnemy : MonoBehaviour
         
         // Only enforce color if it's significantly different from our target
         // This prevents interference with damage flash system
-        if (!ColorApproximatelyEqual(spriteRenderer.color, currentTargetColor, 0.01f))
+        if (!colorOverridden && !ColorApproximatelyEqual(spriteRenderer.color, currentTargetColor, 0.01f))
         {
             colorOverridden = true;
-            // Reset every frame while the colour differs, so the countdown only runs once the
-            // outside change has stopped.
+            // Set once when the difference is first seen, so the outside change shows for
+            // COLOR_RESET_DELAY before the target colour is restored.
             colorResetTimer = COLOR_RESET_DELAY;
         }
         

@@ -192,6 +192,20 @@ public class CombatTests
     }
 
     [Fact]
+    public void SlimeAndSkeletonTintedFromOutsideTakeTheirOwnColourBack()
+    {
+        using var game = NewGame();
+        foreach (var name in new[] { "Slime", "Skeleton" })
+        {
+            var sprite = game.Find<SpriteRenderer>(name);
+            Color own = sprite.color;
+            sprite.color = Color.blue;
+            game.Do("wait 0.3");
+            Assert.Equal(own, sprite.color);
+        }
+    }
+
+    [Fact]
     public void BatAndSkeletonDieDropTheirLootAndAreRemoved()
     {
         using var game = NewGame();
