@@ -278,12 +278,12 @@ public class HeartHealthUI : MonoBehaviour
                 // quarter or less stay still.
                 if (heartImages[i].color != emptyHeartColor)
                 {
-                    StartCoroutine(ScaleHeart(heartObjects[i], heartBeatScale, heartBeatSpeed));
+                    StartCoroutine(ScaleHeart(heartObjects[i], heartBeatScale, heartBeatSpeed / 0.6f));
                 }
             }
             
-            // Up and down phases split the cycle 60/40. At speed 1.5 they last 0.4 s and about
-            // 0.27 s.
+            // Up and down phases split the cycle 60/40, and each scale step is sped up to last its
+            // phase. At speed 1.5 they last 0.4 s and about 0.27 s.
             yield return new WaitForSeconds(0.6f / heartBeatSpeed);
             
             // Scale back down
@@ -291,7 +291,7 @@ public class HeartHealthUI : MonoBehaviour
             {
                 if (heartImages[i].color != emptyHeartColor)
                 {
-                    StartCoroutine(ScaleHeart(heartObjects[i], 1f, heartBeatSpeed));
+                    StartCoroutine(ScaleHeart(heartObjects[i], 1f, heartBeatSpeed / 0.4f));
                 }
             }
             

@@ -257,6 +257,14 @@ public class CombatTests
         game.Do("wait 0.3");
         Assert.Equal(Color.green, fill.color);
         Assert.True(game.RunUntil(() => game.Find<PlayerHealth>().GetCurrentHealth() > 90f, 4f), "regenerates");
+
+        // At low health the hearts beat out to their beat scale and back to their own size
+        for (int i = 0; i < 8; i++) game.Do("press X");
+        var heart = GameHost.FindObject("Heart(Clone)").transform;
+        var scales = new List<float>();
+        for (int i = 0; i < 75; i++) { Engine.Frame(); scales.Add(heart.localScale.x); }
+        Assert.Equal(1.1f, scales.Max(), 3);
+        Assert.Equal(1f, scales.Skip(40).Min(), 3);
     }
 
     [Fact]
