@@ -312,6 +312,8 @@ public class HeartHealthUI : MonoBehaviour
             // Vector3.Lerp clamps t, so the last frame already reaches endScale.
             heart.transform.localScale = Vector3.Lerp(startScale, endScale, t);
             yield return null;
+            // A stopped beat has reset the scales; the step ends there too
+            if (heartBeatCoroutine == null) yield break;
         }
         
         heart.transform.localScale = endScale;
