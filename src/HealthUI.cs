@@ -133,7 +133,7 @@ public class HealthUI : MonoBehaviour
         
         Color newColor;
         
-        // Bands blend toward the next colour up. At 0.6 the blend is Lerp(medium, full, 0.2), at
+        // Bands blend toward the next colour up. At 0.6 the blend is Lerp(medium, full, 0.4), at
         // 0.4 it is Lerp(low, medium, 0.6), and at 0 it is pure critical.
         if (healthPercentage > 0.75f)
         {
@@ -142,7 +142,7 @@ public class HealthUI : MonoBehaviour
         else if (healthPercentage > 0.5f)
         {
             // Lerp between medium health and full health
-            newColor = Color.Lerp(mediumHealthColor, fullHealthColor, (healthPercentage - 0.5f) * 2f);
+            newColor = Color.Lerp(mediumHealthColor, fullHealthColor, (healthPercentage - 0.5f) * 4f);
         }
         else if (healthPercentage > 0.25f)
         {
