@@ -48,6 +48,7 @@ public class PlayerHealth : MonoBehaviour
     // Private variables
     private Coroutine regenCoroutine;
     private Coroutine fadeCoroutine;
+    private Coroutine deathCoroutine;
     private float lastDamageTime;
     private bool isDead;
     private Renderer[] playerRenderers;
@@ -332,7 +333,7 @@ public class PlayerHealth : MonoBehaviour
         OnPlayerDeath?.Invoke();
         
         // Handle death with delay
-        StartCoroutine(HandleDeathSequence(deathDelay));
+        deathCoroutine = StartCoroutine(HandleDeathSequence(deathDelay));
     }
     
     IEnumerator HandleDeathSequence(float delay)
@@ -436,6 +437,12 @@ public class PlayerHealth : MonoBehaviour
         if (fadeCoroutine != null)
         {
             StopCoroutine(fadeCoroutine);
+        }
+        
+        // A death behavior still waiting out its delay no longer applies
+        if (deathCoroutine != null)
+        {
+            StopCoroutine(deathCoroutine);
         }
         
         // Start fade in effect if enabled
