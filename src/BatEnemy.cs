@@ -408,6 +408,9 @@ public class BatEnemy : MonoBehaviour
         // idling.
         Debug.Log("ResetToInitialState called for BatEnemy");
         
+        // A death sequence still running would end the new life too
+        StopAllCoroutines();
+        
         // Reset AI state
         SwitchState(BatState.Idling);
         

@@ -269,6 +269,7 @@ public class EnemyHealth : MonoBehaviour, IDamageable
         isKnockedBack = false;
         lastDamageTime = -1f; // Reset damage timing
         isInSafeArea = false; // Reset safe area status
+        CancelInvoke(nameof(HandleDeath)); // A removal still pending from the death
         
         // Re-enable enemy (this will trigger OnEnable in child components)
         gameObject.SetActive(true);
@@ -465,6 +466,7 @@ public class EnemyHealth : MonoBehaviour, IDamageable
             isKnockedBack = false;
             isInSafeArea = false;
             lastDamageTime = -1f;
+            CancelInvoke(nameof(HandleDeath)); // A removal still pending from the death
             
             // Re-enable all components
             gameObject.SetActive(true);

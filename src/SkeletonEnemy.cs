@@ -729,6 +729,9 @@ public class SkeletonEnemy : MonoBehaviour
     {
         Debug.Log("ResetToInitialState called for SkeletonEnemy");
 
+        // A death sequence or attack still running would carry on into the new life
+        StopAllCoroutines();
+
         // Reset flags
         isDying = false;
         // The flags are cleared before SwitchState so that the switch back to Patrolling is not

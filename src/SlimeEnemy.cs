@@ -568,6 +568,9 @@ public class SlimeEnemy : MonoBehaviour
     {
         Debug.Log("ResetToInitialState called for SlimeEnemy");
         
+        // A death sequence still running would end the new life too
+        StopAllCoroutines();
+        
         // Reset all state variables
         SwitchState(SlimeState.Patrolling);
         
