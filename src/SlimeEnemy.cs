@@ -325,7 +325,9 @@ public class SlimeEnemy : MonoBehaviour
 
         state = newState;
         
-        // Don't handle colors here - we'll do it in Update() for better control
+        // The state's variant colour becomes the target; an outside colour still shows out its delay
+        if (newState == SlimeState.Chasing) SetTargetColor(variantChaseColor);
+        else if (newState == SlimeState.Patrolling) SetTargetColor(variantPatrolColor);
     }
 
 
