@@ -196,11 +196,11 @@ public class SlimeEnemy : MonoBehaviour
 
     void Update()
     {
-        // Without a tagged Player found in Start the slime does nothing at all, not even its death
-        // sequence.
-        if (player == null) return;
+        // Without a tagged Player found in Start the slime neither patrols nor chases, but it still
+        // plays its death sequence.
+        if (player == null && (enemyHealth == null || !enemyHealth.IsDead())) return;
 
-        float distToPlayer = Vector3.Distance(transform.position, player.position);
+        float distToPlayer = player != null ? Vector3.Distance(transform.position, player.position) : 0f;
 
         // Check if enemy is dead
         if (enemyHealth != null && enemyHealth.IsDead())
