@@ -416,6 +416,9 @@ public class EnemyHealth : MonoBehaviour, IDamageable
 
     public void LoadSaveData(EnemySaveData saveData)
     {
+        // An enemy killed since the save is brought back first, as Revive does
+        if (isDead && !saveData.isDead) Revive();
+        
         // Restore position and active state
         transform.position = saveData.position;
         // The object is activated or deactivated before health is set. Die runs last, so a saved

@@ -321,10 +321,14 @@ public class CombatTests
         Assert.Equal(50f, health.GetCurrentHealth());
 
         SaveTests.SaveAtTheBench(game);
+        game.Do("menu Slime \"Kill Enemy\""); // after the save, which has it alive
+        game.Do("wait 2.5");
         Die(game);
         Assert.True(game.RunUntil(() => game.Logged("Loading game after player death...") && !health.IsDead(), 3f));
         float loaded = health.GetCurrentHealth();
         Assert.True(game.RunUntil(() => health.GetCurrentHealth() > loaded, 4f), "regenerates");
+        var slime = game.Find<SlimeEnemy>();
+        Assert.True(slime.enabled && slime.GetComponent<Collider2D>().enabled, "the slime is back");
     }
 
     [Fact]
