@@ -269,6 +269,7 @@ public class EnemyHealth : MonoBehaviour, IDamageable
         isKnockedBack = false;
         lastDamageTime = -1f; // Reset damage timing
         isInSafeArea = false; // Reset safe area status
+        CancelInvoke(nameof(HandleDeath)); // A removal still pending from the death
         
         // Re-enable enemy (this will trigger OnEnable in child components)
         gameObject.SetActive(true);
@@ -415,6 +416,9 @@ public class EnemyHealth : MonoBehaviour, IDamageable
 
     public void LoadSaveData(EnemySaveData saveData)
     {
+        // An enemy killed since the save is brought back first, as Revive does
+        if (isDead && !saveData.isDead) Revive();
+        
         // Restore position and active state
         transform.position = saveData.position;
         // The object is activated or deactivated before health is set. Die runs last, so a saved
@@ -425,10 +429,7 @@ public class EnemyHealth : MonoBehaviour, IDamageable
         SetHealth(saveData.currentHealth, saveData.maxHealth);
         
         // Restore bench rest respawn settings
-        if (saveData.canRespawnOnBenchRest)
-        {
-            canRespawnOnBenchRest = saveData.canRespawnOnBenchRest;
-        }
+        canRespawnOnBenchRest = saveData.canRespawnOnBenchRest;
         
         // A saved position of exactly (0,0,0) is treated as unset, and the current original spawn
         // position is kept.
@@ -437,10 +438,7 @@ public class EnemyHealth : MonoBehaviour, IDamageable
             originalSpawnPosition = saveData.originalSpawnPosition;
         }
         
-        if (saveData.respawnAtFullHealth)
-        {
-            respawnAtFullHealth = saveData.respawnAtFullHealth;
-        }
+        respawnAtFullHealth = saveData.respawnAtFullHealth;
         
         // Handle death state
         if (saveData.isDead)
@@ -471,6 +469,7 @@ public class EnemyHealth : MonoBehaviour, IDamageable
             isKnockedBack = false;
             isInSafeArea = false;
             lastDamageTime = -1f;
+            CancelInvoke(nameof(HandleDeath)); // A removal still pending from the death
             
             // Re-enable all components
             gameObject.SetActive(true);

@@ -48,6 +48,7 @@ public class PlayerHealth : MonoBehaviour
     // Private variables
     private Coroutine regenCoroutine;
     private Coroutine fadeCoroutine;
+    private Coroutine deathCoroutine;
     private float lastDamageTime;
     private bool isDead;
     private Renderer[] playerRenderers;
@@ -332,7 +333,7 @@ public class PlayerHealth : MonoBehaviour
         OnPlayerDeath?.Invoke();
         
         // Handle death with delay
-        StartCoroutine(HandleDeathSequence(deathDelay));
+        deathCoroutine = StartCoroutine(HandleDeathSequence(deathDelay));
     }
     
     IEnumerator HandleDeathSequence(float delay)
@@ -438,10 +439,16 @@ public class PlayerHealth : MonoBehaviour
             StopCoroutine(fadeCoroutine);
         }
         
+        // A death behavior still waiting out its delay no longer applies
+        if (deathCoroutine != null)
+        {
+            StopCoroutine(deathCoroutine);
+        }
+        
         // Start fade in effect if enabled
         if (enableDeathFade && playerRenderers.Length > 0)
         {
-            RestoreOriginalMaterials();
+            // The renderers keep the fade materials FadeOut gave them; FadeIn restores the originals
             fadeCoroutine = StartCoroutine(FadeIn());
             Debug.Log("Player revived - fading back in");
         }

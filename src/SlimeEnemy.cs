@@ -196,11 +196,11 @@ public class SlimeEnemy : MonoBehaviour
 
     void Update()
     {
-        // Without a tagged Player found in Start the slime does nothing at all, not even its death
-        // sequence.
-        if (player == null) return;
+        // Without a tagged Player found in Start the slime neither patrols nor chases, but it still
+        // plays its death sequence.
+        if (player == null && (enemyHealth == null || !enemyHealth.IsDead())) return;
 
-        float distToPlayer = Vector3.Distance(transform.position, player.position);
+        float distToPlayer = player != null ? Vector3.Distance(transform.position, player.position) : 0f;
 
         // Check if enemy is dead
         if (enemyHealth != null && enemyHealth.IsDead())
@@ -325,7 +325,9 @@ public class SlimeEnemy : MonoBehaviour
 
         state = newState;
         
-        // Don't handle colors here - we'll do it in Update() for better control
+        // The state's variant colour becomes the target; an outside colour still shows out its delay
+        if (newState == SlimeState.Chasing) SetTargetColor(variantChaseColor);
+        else if (newState == SlimeState.Patrolling) SetTargetColor(variantPatrolColor);
     }
 
 
@@ -458,11 +460,11 @@ public class SlimeEnemy : MonoBehaviour
         
         // Only enforce color if it's significantly different from our target
         // This prevents interference with damage flash system
-        if (!ColorApproximatelyEqual(spriteRenderer.color, currentTargetColor, 0.01f))
+        if (!colorOverridden && !ColorApproximatelyEqual(spriteRenderer.color, currentTargetColor, 0.01f))
         {
             colorOverridden = true;
-            // Reset every frame while the colour differs, so the countdown only runs once the
-            // outside change has stopped.
+            // Set once when the difference is first seen, so the outside change shows for
+            // COLOR_RESET_DELAY before the target colour is restored.
             colorResetTimer = COLOR_RESET_DELAY;
         }
         
@@ -567,6 +569,9 @@ public class SlimeEnemy : MonoBehaviour
     public void ResetToInitialState()
     {
         Debug.Log("ResetToInitialState called for SlimeEnemy");
+        
+        // A death sequence still running would end the new life too
+        StopAllCoroutines();
         
         // Reset all state variables
         SwitchState(SlimeState.Patrolling);

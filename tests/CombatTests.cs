@@ -65,6 +65,15 @@ public class CombatTests
         game.Do("hold D 0.2");
         Assert.InRange(PlayerAt(game).x, 0f, 0.15f);
 
+        // Without a clip an attack ends on a timer; what is left of it does not end the next one early.
+        game.Do("wait 0.5");
+        game.Find<PlayerAttack>().attackDownClip = null;
+        game.Do("press Q");
+        game.Do("wait 0.9");
+        game.Do("press Q");
+        game.Do("hold D 0.2");
+        Assert.InRange(PlayerAt(game).x, 0f, 0.15f);
+
         game.Do("press Tab");
         game.Do("hold D 0.3");
         Assert.InRange(PlayerAt(game).x, 0f, 0.15f);
@@ -183,6 +192,20 @@ public class CombatTests
     }
 
     [Fact]
+    public void SlimeAndSkeletonTintedFromOutsideTakeTheirOwnColourBack()
+    {
+        using var game = NewGame();
+        foreach (var name in new[] { "Slime", "Skeleton" })
+        {
+            var sprite = game.Find<SpriteRenderer>(name);
+            Color own = sprite.color;
+            sprite.color = Color.blue;
+            game.Do("wait 0.3");
+            Assert.Equal(own, sprite.color);
+        }
+    }
+
+    [Fact]
     public void BatAndSkeletonDieDropTheirLootAndAreRemoved()
     {
         using var game = NewGame();
@@ -234,6 +257,14 @@ public class CombatTests
         game.Do("wait 0.3");
         Assert.Equal(Color.green, fill.color);
         Assert.True(game.RunUntil(() => game.Find<PlayerHealth>().GetCurrentHealth() > 90f, 4f), "regenerates");
+
+        // At low health the hearts beat out to their beat scale and back to their own size
+        for (int i = 0; i < 8; i++) game.Do("press X");
+        var heart = GameHost.FindObject("Heart(Clone)").transform;
+        var scales = new List<float>();
+        for (int i = 0; i < 75; i++) { Engine.Frame(); scales.Add(heart.localScale.x); }
+        Assert.Equal(1.1f, scales.Max(), 3);
+        Assert.Equal(1f, scales.Skip(40).Min(), 3);
     }
 
     [Fact]
@@ -262,6 +293,7 @@ public class CombatTests
         game.Do("wait 1.2");
         Assert.Equal(Vector3.zero, PlayerAt(game));
         Assert.True(game.Logged("Player revived with 50/100 health"));
+        Assert.InRange(game.Find<SpriteRenderer>("Player").material.color.a, 0.1f, 0.5f); // fading back in
         // The menu closed at death leaves no pause behind
         game.Do("hold D 0.3");
         Assert.True(PlayerAt(game).x > 0.5f, "walks");
@@ -289,10 +321,14 @@ public class CombatTests
         Assert.Equal(50f, health.GetCurrentHealth());
 
         SaveTests.SaveAtTheBench(game);
+        game.Do("menu Slime \"Kill Enemy\""); // after the save, which has it alive
+        game.Do("wait 2.5");
         Die(game);
         Assert.True(game.RunUntil(() => game.Logged("Loading game after player death...") && !health.IsDead(), 3f));
         float loaded = health.GetCurrentHealth();
         Assert.True(game.RunUntil(() => health.GetCurrentHealth() > loaded, 4f), "regenerates");
+        var slime = game.Find<SlimeEnemy>();
+        Assert.True(slime.enabled && slime.GetComponent<Collider2D>().enabled, "the slime is back");
     }
 
     [Fact]
