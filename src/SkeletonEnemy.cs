@@ -275,9 +275,8 @@ public class SkeletonEnemy : MonoBehaviour
         if (!isAttacking && !isDying)
         {
             UpdateFacingDirection(rb.velocity);
-            // A speed above 0.1 counts as moving; the shared constant doubles as this speed
-            // threshold and as the colour reset delay in seconds.
-            UpdateAnimation(rb.velocity.magnitude > COLOR_RESET_DELAY);
+            // A speed above 0.1 counts as moving.
+            UpdateAnimation(rb.velocity.magnitude > 0.1f);
         }
 
         HandleColorManagement();
@@ -379,7 +378,7 @@ public class SkeletonEnemy : MonoBehaviour
     {
         // Below a speed of 0.1 the previous facing is kept, so a stopped skeleton keeps looking
         // the way it last moved.
-        if (velocity.magnitude < COLOR_RESET_DELAY) return;
+        if (velocity.magnitude < 0.1f) return;
 
         // Ties between the axes fall to the vertical branch, so exact diagonals face Up or Down.
         if (Mathf.Abs(velocity.x) > Mathf.Abs(velocity.y))
