@@ -645,7 +645,7 @@ public class PlayerAttack : MonoBehaviour
     // Debug visualization
     void OnDrawGizmosSelected()
     {
-        Vector2 playerPos = Application.isPlaying ? (Vector2)transform.position : (Vector2)transform.position;
+        Vector2 playerPos = transform.position;
         // Outside play mode the boxes are drawn at base size.
         float weaponRangeMod = Application.isPlaying ? currentRangeModifier : 1f;
         
