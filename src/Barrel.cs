@@ -107,7 +107,7 @@ public class Barrel : MonoBehaviour, IInteractable
             barrelItems = new List<InventorySaveData>()
         };
 
-        // Save items from barrel slots - USE SLOT INDEX
+        // Save items from barrel slots by slot index
         for (int i = 0; i < barrelSlots.Count; i++)
         {
             Slot slot = barrelSlots[i];
@@ -120,7 +120,7 @@ public class Barrel : MonoBehaviour, IInteractable
                     {
                         itemID = item.ID,
                         quantity = item.quantity,
-                        slotIndex = i // USE ACTUAL SLOT INDEX
+                        slotIndex = i
                     };
                     saveData.barrelItems.Add(itemData);
                 }

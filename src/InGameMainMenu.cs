@@ -339,7 +339,7 @@ public class InGameMainMenu : MonoBehaviour
                 {
                     LogDebug("SaveController ready - starting new game directly");
                     
-                    // Call the new direct method that properly resets everything
+                    // Call the direct method that properly resets everything
                     saveController.StartNewGameDirectly();
                     
                     LogDebug("New game started directly - chests and enemies should be reset");

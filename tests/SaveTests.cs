@@ -7,7 +7,7 @@ using Cinemachine;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Save and load, both main menus, the bench, map areas and the scene reset (save issue).</summary>
+/// <summary>Save and load, both main menus, the bench, map areas and the scene reset.</summary>
 public class SaveTests
 {
     static string SaveFolderWith(string saveText)

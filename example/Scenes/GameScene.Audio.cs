@@ -5,7 +5,7 @@ using static SceneKit;
 
 public static partial class GameScene
 {
-    /// <summary>Audio: SoundEffectManager with its library and music (sound issue); also used by the main menu</summary>
+    /// <summary>Audio: SoundEffectManager with its library and music; also used by the main menu</summary>
     internal static void BuildAudio()
     {
         var audio = Obj("SoundEffectManager");

@@ -8,7 +8,7 @@ public static partial class GameScene
 {
     static readonly string[] Directions = { "Up", "Down", "Left", "Right" };
 
-    /// <summary>Combat: the player's combat setup, equipment, weapon prefab, enemies, safe area, health HUD (combat issue)</summary>
+    /// <summary>Combat: the player's combat setup, equipment, weapon prefab, enemies, safe area, health HUD</summary>
     static void BuildCombat()
     {
         // ---- the player ----

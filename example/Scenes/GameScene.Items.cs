@@ -8,7 +8,7 @@ public static partial class GameScene
     /// <summary>The item prefabs by name, in ItemDictionary order (IDs 1, 2, ...).</summary>
     public static readonly Dictionary<string, GameObject> ItemPrefabs = new Dictionary<string, GameObject>();
 
-    /// <summary>Items: ItemDictionary and item prefabs, inventory, hotbar, pickup popup, chest, barrel, items in the world (inventory issue)</summary>
+    /// <summary>Items: ItemDictionary and item prefabs, inventory, hotbar, pickup popup, chest, barrel, items in the world</summary>
     static void BuildItems()
     {
         ItemPrefabs.Clear();

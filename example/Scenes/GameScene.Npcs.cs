@@ -7,7 +7,7 @@ public static partial class GameScene
     /// <summary>The quest's ID as its asset file holds it (written once by Quest.OnValidate in the editor).</summary>
     const string AppleQuestID = "Apple Harvest6f1c2d9e-4b7a-4e21-9a3d-58c0e7b14f62";
 
-    /// <summary>NPCs: the NPC with its dialogue and quest, DialogueController, RewardsController, QuestController, doors (NPC issue)</summary>
+    /// <summary>NPCs: the NPC with its dialogue and quest, DialogueController, RewardsController, QuestController, doors</summary>
     static void BuildNpcs()
     {
         Obj("QuestController").AddComponent<QuestController>();

@@ -4,7 +4,7 @@ using static SceneKit;
 
 public static partial class GameScene
 {
-    /// <summary>Shop: shopkeeper, ShopUIController, CurrencyUI, the player page, notifications (shop issue)</summary>
+    /// <summary>Shop: shopkeeper, ShopUIController, CurrencyUI, the player page, notifications</summary>
     static void BuildShop()
     {
         Set(GameObject.Find("CurrencyController").GetComponent<CurrencyController>(), "startingCurrency", 100);

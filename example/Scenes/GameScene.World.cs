@@ -6,7 +6,7 @@ using static SceneKit;
 
 public static partial class GameScene
 {
-    /// <summary>World: map areas, area transitions, map panel, bench, Reset, manual save button (save issue)</summary>
+    /// <summary>World: map areas, area transitions, map panel, bench, Reset, manual save button</summary>
     static void BuildWorld()
     {
         // Two map areas meeting at x = 6, each the camera bounds of its part of the world: the start
